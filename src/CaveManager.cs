@@ -87,7 +87,7 @@ public class CaveManager : ScriptableObject
         {
             int monPosRandom = UnityEngine.Random.Range(1, 5);
 
-            int monsterId = playerCaveData.slotMonsterIds[j];
+            long monsterId = playerCaveData.slotMonsterIds[j];
             // playerMonsters is indexed by monster id, so every id in a slot must exist there.
             PlayerMonsterData monsterData = GameState.me.playerMonsters[monsterId];
 

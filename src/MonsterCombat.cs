@@ -210,7 +210,7 @@ public class MonsterCombat : MonoBehaviour
                     }
 
                     MonsterCombat attachmentTarget;
-                    if (skillVisual.attachOn == SkillVisual.AttachOn.MONSTER_BODY) //visual-object's attachment will attach on attacker's body OR target's body
+                    if (skillVisual.attachOn == TargetType.Self) //visual-object's attachment will attach on attacker's body OR target's body
                     {
                         attachmentTarget = this;
                     }

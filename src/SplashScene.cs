@@ -14,7 +14,7 @@ public class SplashScene : Scene
     {
         // The properties must be initialized before base.Start, because that fires the first
         // preload event, whose handler uses the overlay.
-        GameState.preloadStatus = PreloadStatus.None;
+        GameState.preloadStatus = PreloadStatus.NotStarted;
         splashSceneProperties.init(this);
         base.Start();
     }
@@ -149,6 +149,7 @@ public class SplashScene : Scene
     {
         base.OnPreloadStatusUpdateEvent_GameLogin(isDoing);
         splashSceneProperties.splashMenuManager.splashOverlayMenu.ShowMessage(false, null);
+        splashSceneProperties.splashMenuManager.createAccountMenu.show();
     }
 
     protected override void OnPreloadStatusUpdateEvent_GameRetrievePlayerData(bool isDoing)

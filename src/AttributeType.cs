@@ -1,0 +1,9 @@
+public enum AttributeType
+{
+    None,
+    Attack,
+    Defense,
+    Stamina,
+    CurrentHp,
+    MoveSpeed,
+}

@@ -1,0 +1,5 @@
+public enum BaseMenuState
+{
+    Normal,
+    MonsterPositionChange,
+}

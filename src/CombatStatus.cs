@@ -1,0 +1,8 @@
+public enum CombatStatus
+{
+    None,
+    PreStartCombat,
+    StartCombat,
+    WinCombat,
+    LoseCombat,
+}

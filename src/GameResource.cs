@@ -1,0 +1,7 @@
+public enum GameResource
+{
+    Gold,
+    Xp,
+    Gem,
+    Energy,
+}

@@ -1,0 +1,10 @@
+public enum PreloadStatus
+{
+    NotStarted,
+    PreloadStaticData,
+    CompletePreloadStaticData,
+    GameLogin,
+    GameLoginNoAccount,
+    GameRetrievePlayerData,
+    Done,
+}

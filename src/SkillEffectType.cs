@@ -1,0 +1,11 @@
+public enum SkillEffectType
+{
+    Dmg,
+    Heal,
+    Stun,
+    Confuse,
+    Poison,
+    Buff,
+    RemoveBuff,
+    RemoveStatusEffect,
+}

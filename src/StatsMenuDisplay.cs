@@ -1,0 +1,5 @@
+public enum StatsMenuDisplay
+{
+    Stats,
+    Skills,
+}

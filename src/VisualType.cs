@@ -1,0 +1,5 @@
+public enum VisualType
+{
+    Sprite,
+    Particle,
+}
