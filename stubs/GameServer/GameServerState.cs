@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 
 public class ServerMonster
 {
@@ -32,6 +34,7 @@ public class ServerPlayer
     public List<ServerMonster> monsters = new List<ServerMonster>();
     public SortedSet<int> mondex = new SortedSet<int>();
     public List<ServerMessage> messages = new List<ServerMessage>();
+    [JsonIgnore]
     public ServerPlayer target;
     public int pillageGold, pillageXp;
 
@@ -57,10 +60,20 @@ public class GameServerState
     /// <summary>Seconds added to the real clock (tests move time on).</summary>
     public long clockOffset;
 
-    public GameServerState(string dataDir)
+    /// <summary>Where the players are kept between runs (the start command's), if anywhere.</summary>
+    readonly string stateFile;
+    static readonly JsonSerializerOptions saveOptions = new JsonSerializerOptions { IncludeFields = true };
+
+    public GameServerState(string dataDir, string stateFile = null)
     {
         this.dataDir = dataDir;
+        this.stateFile = stateFile;
         Reset();
+        if (stateFile != null && File.Exists(stateFile))
+        {
+            foreach (ServerPlayer p in JsonSerializer.Deserialize<List<ServerPlayer>>(File.ReadAllText(stateFile), saveOptions)) players[p.token] = p;
+            nextId = players.Values.SelectMany(p => p.monsters.Select(m => m.id).Append(p.id)).DefaultIfEmpty(nextId).Max() + 1;
+        }
     }
 
     public long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + clockOffset; } }
@@ -111,6 +124,11 @@ public class GameServerState
         }
     }
 
+    void Save()
+    {
+        if (stateFile != null) File.WriteAllText(stateFile, JsonSerializer.Serialize(players.Values.ToList(), saveOptions));
+    }
+
     public ServerPlayer FindPlayer(string name)
     {
         lock (stateLock) return players.Values.FirstOrDefault(p => p.name == name);
@@ -130,7 +148,10 @@ public class GameServerState
                 case "gameDatas/skills":
                 case "gameDatas/constants":
                     return gameData[call.Substring("gameDatas/".Length)];
-                case "players/login": return Login(form).ToJsonString();
+                case "players/login":
+                    string login = Login(form).ToJsonString();
+                    Save();
+                    return login;
             }
             form.TryGetValue("player_token", out string token);
             if (token == null || !players.TryGetValue(token, out ServerPlayer player))
@@ -139,6 +160,7 @@ public class GameServerState
             }
             Refresh(player);
             JsonNode answer = Answer(call, player, form);
+            Save();
             return answer == null ? null : answer.ToJsonString();
         }
     }

@@ -100,6 +100,9 @@ namespace UnityEngine
     public class AnimationClipInfo
     {
         public string name;
+        /// <summary>An int parameter that must hold conditionValue for this clip to play (none if null).</summary>
+        public string conditionParameter;
+        public int conditionValue;
         public float length = 1;
         public bool loop;
         public List<(float time, string function)> events = new List<(float, string)>();
@@ -182,12 +185,15 @@ namespace UnityEngine
 
         public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
 
-        AnimationClipInfo Clip(string name) { return clips.FirstOrDefault(c => c.name == name); }
+        AnimationClipInfo Clip(string name)
+        {
+            return clips.FirstOrDefault(c => c.name == name && (c.conditionParameter == null || GetInteger(c.conditionParameter) == c.conditionValue));
+        }
 
         /// <summary>What plays when no trigger clip does: a clip whose bool is set, else the default.</summary>
         AnimationClipInfo Resting()
         {
-            return clips.FirstOrDefault(c => GetBool(c.name)) ?? Clip(defaultClip);
+            return clips.Where(c => GetBool(c.name)).Select(c => Clip(c.name)).FirstOrDefault(c => c != null) ?? Clip(defaultClip);
         }
 
         void PlayClip(AnimationClipInfo clip, float normalizedTime)

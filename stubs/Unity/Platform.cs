@@ -63,50 +63,43 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    /// <summary>Fed from outside (the host or a test) for the next frame.</summary>
+    /// <summary>Fed from outside (the host or a test); what is fed holds for the whole next frame.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
-        static Touch[] currentTouches = new Touch[0];
-        static bool mouseDown, mouseHeld, mouseUp;
+        static HashSet<KeyCode> keysUp = new HashSet<KeyCode>(), nextKeysUp = new HashSet<KeyCode>();
+        static Touch[] currentTouches = new Touch[0], nextTouches = new Touch[0];
+        static (bool down, bool held, bool up) mouse, nextMouse;
 
         public static Vector3 mousePosition;
         public static Touch[] touches { get { return currentTouches; } }
         public static int touchCount { get { return currentTouches.Length; } }
         public static Touch GetTouch(int index) { return currentTouches[index]; }
         public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
-        public static bool GetMouseButton(int button) { return button == 0 && (mouseHeld || mouseDown); }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && mouse.down; }
+        public static bool GetMouseButton(int button) { return button == 0 && (mouse.held || mouse.down); }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && mouse.up; }
 
         /// <summary>A key released during the next frame.</summary>
-        public static void PressKey(KeyCode key) { keysUp.Add(key); FeedOneFrame(); }
+        public static void PressKey(KeyCode key) { nextKeysUp.Add(key); }
 
         /// <summary>The mouse over the next frame: pressed, held or released at a screen point.</summary>
         public static void SetMouse(Vector3 position, bool down, bool held, bool up)
         {
             mousePosition = position;
-            mouseDown = down;
-            mouseHeld = held;
-            mouseUp = up;
-            FeedOneFrame();
+            nextMouse = (down, held, up);
         }
 
         /// <summary>The touches of the next frame.</summary>
-        public static void SetTouches(params Touch[] frameTouches) { currentTouches = frameTouches; FeedOneFrame(); }
+        public static void SetTouches(params Touch[] frameTouches) { nextTouches = frameTouches; }
 
-        static void FeedOneFrame()
+        internal static void NextFrame()
         {
-            PlayerLoop.frameSteps.Remove(Clear);
-            PlayerLoop.frameSteps.Add(Clear);
-        }
-
-        static void Clear()
-        {
-            keysUp.Clear();
-            currentTouches = new Touch[0];
-            mouseDown = mouseHeld = mouseUp = false;
-            PlayerLoop.frameSteps.Remove(Clear);
+            keysUp = nextKeysUp;
+            nextKeysUp = new HashSet<KeyCode>();
+            currentTouches = nextTouches;
+            nextTouches = new Touch[0];
+            mouse = nextMouse;
+            nextMouse = default;
         }
     }
 

@@ -141,6 +141,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Work from another thread (the host's console), run at the start of the next frame.</summary>
+        public static void Post(Action action)
+        {
+            mainThreadActions.Enqueue(action);
+        }
+
         static void RunPendingWork()
         {
             lock (pendingLock)
@@ -169,6 +175,7 @@ namespace UnityEngine
             Time.deltaTime = fixedStep * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.unscaledTime += fixedStep;
+            Input.NextFrame();
 
             foreach (MonoBehaviour b in Live())
             {

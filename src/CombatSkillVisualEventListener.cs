@@ -1,0 +1,3 @@
+public class CombatSkillVisualEventListener : GameEventListener<CombatSkillVisualEvent, CombatSkillVisualUnityEvent>
+{
+}

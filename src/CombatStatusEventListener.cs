@@ -1,0 +1,3 @@
+public class CombatStatusEventListener : GameEventListener<CombatStatusEvent, CombatStatusUnityEvent>
+{
+}
