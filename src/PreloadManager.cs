@@ -58,6 +58,7 @@ public class PreloadManager : MonoBehaviour {
 	}
 
 	private void PreloadStaticData () {
+		DebugManager.Init ();
 		GameState.versions = new Dictionary<string, int> ();
 		GameState.versions ["monsters"] = PlayerPrefs.GetInt ("vmonsters", 0);
 		GameState.versions ["monster_characteristics"] = PlayerPrefs.GetInt ("vmonster_characteristics", 0);

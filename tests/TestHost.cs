@@ -20,6 +20,8 @@ public static class TestHost
     static WebApplication server;
     public static GameServerState serverState;
 
+    static string prefsFile;
+
     public static void Fresh()
     {
         if (server == null)
@@ -30,9 +32,25 @@ public static class TestHost
             HttpClient.DefaultProxy = new WebProxy(server.Urls.First());
         }
         serverState.Reset();
+        prefsFile = Path.Combine(Path.GetTempPath(), "playerprefs-" + Guid.NewGuid() + ".json");
+        Restart();
+    }
+
+    /// <summary>A new process of the game, with the PlayerPrefs and the server of the last one.</summary>
+    public static void Restart()
+    {
         PlayerLoop.Reset();
-        PlayerPrefs.UseFile(Path.Combine(Path.GetTempPath(), "playerprefs-" + Guid.NewGuid() + ".json"));
+        PlayerPrefs.UseFile(prefsFile);
         Debug.messages.Clear();
+        Application.openedUrls.Clear();
+        Constants.MAX_MONSTER_GRADE = Constants.MAX_MONSTER_LEVEL = Constants.MAX_CAVE_ALLOWED = Constants.MAX_MONSTER_RARITY = 0;
+        Constants.ENERGY_PER_COMBAT = Constants.ENERGY_RECOVER_SECONDS = Constants.ENERGY_VIDEO_LIMIT = Constants.ENERGY_VIDEO_RECOVER_AMOUNT = 0;
+        Constants.RESOURCE_PACKAGES = Constants.PILLAGE_CONSTANTS = null;
+        foreach (RarityConfig rarity in RarityCollection.rarityConfigs.Values) rarity.mutateRarityUpFailLimit = 0;
+        MonsterCollection.monsterConfigs = null;
+        MonsterCharacteristicCollection.monsterCharacteristicConfigs = null;
+        SkillCollection.skillConfigs = null;
+        GameState.serverTime = 0;
         GameState.me = new PlayerData();
         GameState.pvpTarget = new PlayerData();
         GameState.preloadStatus = PreloadStatus.NotStarted;
@@ -50,20 +68,37 @@ public static class TestHost
         PlayerLoop.RunFrame();
     }
 
+    public static MessageDialogue Dialog { get { return MessageDialogue.Instance; } }
+
     public static void RunUntil(Func<bool> condition, int maxFrames = 3000)
     {
         Assert.True(PlayerLoop.RunUntil(condition, maxFrames), "the game did not get there: " + string.Join("\n", Debug.messages.TakeLast(15)));
     }
 
-    /// <summary>From a first start to Base with a new account.</summary>
-    public static void StartNewPlayer(string name)
+    /// <summary>From a first start to the create-account menu.</summary>
+    public static CreateAccountMenu StartToCreateAccount()
     {
         StartGame();
         SplashMenuManager splash = Host.assets.splashMenuManager;
         RunUntil(() => splash.createAccountMenu != null && splash.createAccountMenu.gameObject.activeSelf);
-        CreateAccountMenu createAccount = splash.createAccountMenu;
+        return splash.createAccountMenu;
+    }
+
+    public static void CreateAccount(CreateAccountMenu createAccount, string name)
+    {
         createAccount.playerNameInput.text = name;
         createAccount.OnConfirmButtonPress();
+    }
+
+    public static void RunUntilBase()
+    {
         RunUntil(() => SceneManager.activeSceneName == "Base" && GameState.preloadStatus == PreloadStatus.Done && Host.assets.baseMenuManager.resourceMenu != null);
+    }
+
+    /// <summary>From a first start to Base with a new account.</summary>
+    public static void StartNewPlayer(string name)
+    {
+        CreateAccount(StartToCreateAccount(), name);
+        RunUntilBase();
     }
 }

@@ -35,6 +35,11 @@ public static class GameServerApp
         app.Map("/socket.io/", KeepSocketOpen);
         app.Map("/api/{**call}", async context =>
         {
+            if (state.unavailable)
+            {
+                context.Response.StatusCode = 503;
+                return;
+            }
             string call = ((string)context.Request.RouteValues["call"] ?? "").Trim('/');
             IFormCollection form = context.Request.HasFormContentType ? await context.Request.ReadFormAsync() : FormCollection.Empty;
             string answer = state.Handle(call, form.ToDictionary(f => f.Key, f => f.Value.ToString()));

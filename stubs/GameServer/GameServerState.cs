@@ -57,6 +57,13 @@ public class GameServerState
     public readonly List<ServerPlayer> opponents = new List<ServerPlayer>();
     public JsonArray versions;
 
+    /// <summary>Down for maintenance: every call answers so.</summary>
+    public bool maintenance;
+    /// <summary>Out of service: every call fails (HTTP 503).</summary>
+    public bool unavailable;
+    /// <summary>Games older than this ver_android are told to update.</summary>
+    public int minimumVersion = 16;
+
     /// <summary>Seconds added to the real clock (tests move time on).</summary>
     public long clockOffset;
 
@@ -89,6 +96,8 @@ public class GameServerState
             players.Clear();
             opponents.Clear();
             clockOffset = 0;
+            maintenance = unavailable = false;
+            minimumVersion = 16;
             foreach (string name in new[] { "monsters", "monster_characteristics", "skills", "constants" })
             {
                 gameData[name] = File.ReadAllText(Path.Combine(dataDir, name + ".json"));
@@ -139,6 +148,8 @@ public class GameServerState
     {
         lock (stateLock)
         {
+            if (maintenance) return "{\"maintenance\": true}";
+            if (form.TryGetValue("ver_android", out string version) && int.Parse(version) < minimumVersion) return "{\"version_outdate\": true}";
             switch (call)
             {
                 case "time": return new JsonObject { ["time"] = Now }.ToJsonString();
