@@ -70,6 +70,22 @@ public static class TestHost
 
     public static MessageDialogue Dialog { get { return MessageDialogue.Instance; } }
 
+    /// <summary>A private field, as the Inspector shows it.</summary>
+    public static T Field<T>(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new ArgumentException(name);
+    }
+
+    public static void SetField(object target, string name, object value)
+    {
+        Assets.Set(target, name, value);
+    }
+
     public static void RunUntil(Func<bool> condition, int maxFrames = 3000)
     {
         Assert.True(PlayerLoop.RunUntil(condition, maxFrames), "the game did not get there: " + string.Join("\n", Debug.messages.TakeLast(15)));
@@ -93,6 +109,37 @@ public static class TestHost
     public static void RunUntilBase()
     {
         RunUntil(() => SceneManager.activeSceneName == "Base" && GameState.preloadStatus == PreloadStatus.Done && Host.assets.baseMenuManager.resourceMenu != null);
+    }
+
+    public static string Call(string call, string token, params (string key, string value)[] fields)
+    {
+        var form = fields.ToDictionary(f => f.key, f => f.value);
+        if (token != null) form["player_token"] = token;
+        return serverState.Handle(call, form);
+    }
+
+    /// <summary>An account made on the server with some caves, whose saved token the game starts with, in Base.</summary>
+    public static ServerPlayer StartPlayer(string name, int caves, Action<ServerPlayer> setUp = null)
+    {
+        string token = SimpleJSON.JSONNode.Parse(Call("players/login", null, ("player_name", name)))["player_token"].Value;
+        for (int i = 0; i < caves; i++) Call("players/addCave", token);
+        ServerPlayer player = serverState.FindPlayer(name);
+        setUp?.Invoke(player);
+        PlayerPrefs.SetString("player_token", token);
+        StartGame();
+        RunUntilBase();
+        PlayerLoop.RunFrames(2);
+        return player;
+    }
+
+    /// <summary>A tap on the screen where the world point is, through the input component.</summary>
+    public static void Tap(Vector3 world)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        Input.SetTouches(new Touch { position = screen, phase = TouchPhase.Began });
+        PlayerLoop.RunFrame();
+        Input.SetTouches(new Touch { position = screen, phase = TouchPhase.Ended });
+        PlayerLoop.RunFrame();
     }
 
     /// <summary>From a first start to Base with a new account.</summary>

@@ -21,6 +21,14 @@ namespace UnityEngine.Advertisements
 
         public static void Initialize(string gameId) { isInitialized = true; }
 
+        /// <summary>A fresh process: not initialized, supported, and the next ad finishes.</summary>
+        internal static void Reset()
+        {
+            isInitialized = false;
+            isSupported = true;
+            nextResult = ShowResult.Finished;
+        }
+
         public static bool IsReady() { return isInitialized; }
 
         public static void Show(string placementId, ShowOptions options)

@@ -317,6 +317,7 @@ namespace UnityEngine
             endOfFrameAction = null;
             isQuitting = false;
             Time.timeScale = 1;
+            UnityEngine.Advertisements.Advertisement.Reset();
             RunPendingWork();
         }
     }
