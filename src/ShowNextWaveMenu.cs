@@ -138,9 +138,9 @@ public class ShowNextWaveMenu : Menu
 		}
 
 		upcomingWaveList[0].Init(playerMonsterDatas);
-		// Throws if the index is past the end of the list, so callers must stay within the cave
-		// count.
-		upcomingWaveList[currentWaveDisplayed].gameObject.SetActive(false);
+		// The last wave has no later entry to hide.
+		if (currentWaveDisplayed < upcomingWaveList.Count)
+			upcomingWaveList[currentWaveDisplayed].gameObject.SetActive(false);
 		remainingMonsterCaveText.text =  remainingWaveDisplayed.ToString().PadLeft(2);
 
 	}
