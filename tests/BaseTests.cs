@@ -183,6 +183,8 @@ public class BaseTests
         Input.SetTouches(new Touch { position = center, phase = TouchPhase.Ended });
         PlayerLoop.RunFrames(120);
 
+        Caves.setAllMonsterMovementEnabled(false);
+        Caves.setAllMonsterBackToOriginalPosition();
         Monster monster = Caves.monsters[7];
         TestHost.Tap(monster.Center);
         Assert.Same(monster, Caves.currentSelectedMonster);

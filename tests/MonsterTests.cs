@@ -18,6 +18,8 @@ public class MonsterTests
         TestHost.RunUntil(() => MessageDialogue.isActive);
         TestHost.Dialog.OnCloseButtonPress();
         PlayerLoop.RunFrames(60);
+        Caves.setAllMonsterMovementEnabled(false);
+        Caves.setAllMonsterBackToOriginalPosition();
         Monster monster = Caves.monsters[0];
         TestHost.Tap(monster.Center);
         Assert.True(Menus.monsterStatsMenu.gameObject.activeSelf);
