@@ -141,7 +141,8 @@ public class PlayerData
     /// </summary>
     public void perSecondMethod()
     {
-        if (Energy < energyCapacity.Value && Constants.ENERGY_RECOVER_SECONDS > 0)
+        bool regenerating = Energy < energyCapacity.Value && Constants.ENERGY_RECOVER_SECONDS > 0;
+        if (regenerating)
         {
             int recovered = (GameState.serverTime - EnergyRegenStartTime) / Constants.ENERGY_RECOVER_SECONDS;
             if (recovered > 0)
@@ -149,12 +150,10 @@ public class PlayerData
                 EnergyRegenStartTime += recovered * Constants.ENERGY_RECOVER_SECONDS;
                 UpdateEnergy(Mathf.Min(Energy + recovered, energyCapacity.Value), null);
             }
-            remainingEnergyRegenTime.Value = EnergyRegenStartTime + Constants.ENERGY_RECOVER_SECONDS - GameState.serverTime;
         }
-        else
-        {
-            remainingEnergyRegenTime.Value = -1;
-        }
+        remainingEnergyRegenTime.Value = regenerating && Energy < energyCapacity.Value
+            ? EnergyRegenStartTime + Constants.ENERGY_RECOVER_SECONDS - GameState.serverTime
+            : -1;
         remainingShieldTime.Value = Mathf.Max(0, ShieldEndTime - GameState.serverTime);
     }
 

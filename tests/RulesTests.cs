@@ -133,6 +133,28 @@ public class RulesTests
     }
 
     [Fact]
+    public void EnergyRegeneratesUpToCapacityAndCountdownsFollowTheServerClock()
+    {
+        Constants.ENERGY_RECOVER_SECONDS = 600;
+        GameState.serverTime = 100000;
+        var data = new PlayerData();
+        data.energyCapacity.Value = 20;
+        data.UpdateEnergy(10, null);
+        data.EnergyRegenStartTime = 100000 - 1250;
+        data.ShieldEndTime = 100030;
+
+        data.perSecondMethod();
+        Assert.Equal((12, 100000 - 50, 550), (data.Energy, data.EnergyRegenStartTime, data.remainingEnergyRegenTime.Value));
+        Assert.Equal(30, data.remainingShieldTime.Value);
+        Assert.True(data.IsShieldActive());
+
+        GameState.serverTime = 100000 + 6000;
+        data.perSecondMethod();
+        Assert.Equal((20, -1, 0), (data.Energy, data.remainingEnergyRegenTime.Value, data.remainingShieldTime.Value));
+        Assert.False(data.IsShieldActive());
+    }
+
+    [Fact]
     public void BuffsAddUntilRemovedAndDoNotStack()
     {
         var buff = Skill("{\"effect_type\": \"buff\", \"target_type\": \"self\", \"target_count\": 1, \"skill_visuals\": []}").skillEffects[0];

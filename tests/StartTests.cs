@@ -22,5 +22,6 @@ public class StartTests
         Assert.Equal("100", bars.gemResourceBar.resourceText.text);
         Assert.Equal("20/20", bars.energyBar.resourceText.text);
         Assert.Equal(TestHost.serverState.FindPlayer("Ann").token, GameState.me.GameAccessToken);
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => SocketObject.Instance.IsConnected, 5000));
     }
 }
