@@ -9,7 +9,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5;
-        public bool orthographic = true;
 
         /// <summary>The active camera tagged "MainCamera", or else the first active one.</summary>
         public static Camera main
@@ -283,8 +282,6 @@ namespace UnityEngine
             if (ignore) { ignored.Add((layer1, layer2)); ignored.Add((layer2, layer1)); }
             else { ignored.Remove((layer1, layer2)); ignored.Remove((layer2, layer1)); }
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return ignored.Contains((layer1, layer2)); }
 
         static List<Collider2D> Active() { return PlayerLoop.behaviours.OfType<Collider2D>().Where(c => c.isActiveAndEnabled).ToList(); }
 

@@ -18,9 +18,6 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> calls = new List<Delegate>();
 
-        public int GetListenerCount() { return calls.Count; }
-        public void RemoveAllListeners() { calls.Clear(); }
-
         internal UnityEventBase CloneRemapped(Dictionary<object, object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType());

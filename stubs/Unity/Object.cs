@@ -433,11 +433,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine((IEnumerator)FindMethod(GetType(), methodName).Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) routine.Stop();
@@ -456,9 +451,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) { PlayerLoop.invokes.Add(new PlayerLoop.Invocation(this, methodName, Time.time + time)); }
         public void CancelInvoke(string methodName) { PlayerLoop.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
         public void CancelInvoke() { PlayerLoop.invokes.RemoveAll(i => i.owner == this); }
-        public bool IsInvoking(string methodName) { return PlayerLoop.invokes.Any(i => i.owner == this && i.method == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
@@ -487,8 +479,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
         public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
         public Vector3 lossyScale
@@ -545,7 +535,6 @@ namespace UnityEngine
             localPosition = other.localPosition;
             localScale = other.localScale;
             localRotation = other.localRotation;
-            if (this is RectTransform r && other is RectTransform o) r.sizeDelta = o.sizeDelta;
         }
 
         public void SetAsLastSibling()
@@ -555,14 +544,11 @@ namespace UnityEngine
             parentTransform.children.Add(this);
         }
 
-        public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-
         public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }
     }
 
     public class RectTransform : Transform
     {
-        public Vector2 sizeDelta;
         public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
         public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
     }

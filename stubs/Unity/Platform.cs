@@ -51,7 +51,7 @@ namespace UnityEngine
         public static int height = 1920;
     }
 
-    public enum KeyCode { None, Escape, Return, Space }
+    public enum KeyCode { None, Escape }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -141,7 +141,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, value.ToString()); }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Set(key, value); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void Save() { File.WriteAllText(path, JsonSerializer.Serialize(Values)); }
     }
 

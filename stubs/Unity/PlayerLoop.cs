@@ -89,12 +89,9 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale = 1;
-        public static float realtimeSinceStartup { get { return (float)PlayerLoop.clock.Elapsed.TotalSeconds; } }
     }
 
     /// <summary>The stand-in's own driver, used by the host example and the tests.</summary>
@@ -171,10 +168,8 @@ namespace UnityEngine
         {
             RunPendingWork();
             Time.frameCount++;
-            Time.unscaledDeltaTime = fixedStep;
             Time.deltaTime = fixedStep * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.unscaledTime += fixedStep;
             Input.NextFrame();
 
             foreach (MonoBehaviour b in Live())
