@@ -16,8 +16,7 @@ public class BaseTests
 
     static void CloseDialog()
     {
-        TestHost.RunUntil(() => MessageDialogue.isActive);
-        TestHost.Dialog.OnCloseButtonPress();
+        TestHost.ClosePrompt();
         PlayerLoop.RunFrames(60);
     }
 

@@ -26,8 +26,7 @@ public class CombatTests
             foreach (ServerMonster m in p.monsters) m.level = myLevel;
             setUp?.Invoke(p);
         });
-        TestHost.RunUntil(() => MessageDialogue.isActive);
-        TestHost.Dialog.OnCloseButtonPress();
+        TestHost.ClosePrompt();
         Menus.overlayMenu.onFindMatchButtonPress();
         TestHost.RunUntil(() => Menus.pvpMenu.gameObject.activeSelf);
         return me;
@@ -83,8 +82,7 @@ public class CombatTests
         TestHost.Restart();
         TestHost.StartGame();
         TestHost.RunUntilBase();
-        TestHost.RunUntil(() => MessageDialogue.isActive);
-        TestHost.Dialog.OnCloseButtonPress();
+        TestHost.ClosePrompt();
         Menus.overlayMenu.onFindMatchButtonPress();
         TestHost.RunUntil(() => Menus.pvpMenu.gameObject.activeSelf);
         Menus.pvpMenu.onStartCombatButtonPress();

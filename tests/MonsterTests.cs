@@ -15,8 +15,7 @@ public class MonsterTests
     static Monster OpenStats(int caves, System.Action<ServerPlayer, ServerMonster> setUp)
     {
         TestHost.StartPlayer("Ivy", caves, p => { p.goldPerHour = p.xpPerHour = 0; setUp(p, p.monsters[0]); });
-        TestHost.RunUntil(() => MessageDialogue.isActive);
-        TestHost.Dialog.OnCloseButtonPress();
+        TestHost.ClosePrompt();
         PlayerLoop.RunFrames(60);
         Caves.setAllMonsterMovementEnabled(false);
         Caves.setAllMonsterBackToOriginalPosition();

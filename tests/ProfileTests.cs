@@ -14,8 +14,7 @@ public class ProfileTests
     static ServerPlayer Start(System.Action<ServerPlayer> setUp = null)
     {
         ServerPlayer player = TestHost.StartPlayer("Lea", 1, p => { p.goldPerHour = p.xpPerHour = 0; setUp?.Invoke(p); });
-        TestHost.RunUntil(() => MessageDialogue.isActive);
-        TestHost.Dialog.OnCloseButtonPress();
+        TestHost.ClosePrompt();
         return player;
     }
 

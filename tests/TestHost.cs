@@ -132,6 +132,13 @@ public static class TestHost
         return player;
     }
 
+    /// <summary>Closes the prompt a first entry to Base shows (double the generated resources?).</summary>
+    public static void ClosePrompt()
+    {
+        RunUntil(() => MessageDialogue.isActive);
+        Dialog.OnCloseButtonPress();
+    }
+
     /// <summary>A tap on the screen where the world point is, through the input component.</summary>
     public static void Tap(Vector3 world)
     {

@@ -551,10 +551,9 @@ public class GameServerState
         p.shieldEndTime = 0;
         p.currentCombatKey = NewKey();
         if (p.target.token != null) p.target.attackedUntil = Now + 100;
-        return new JsonObject
-        {
-            ["player"] = new JsonObject { ["current_combat_key"] = p.currentCombatKey }.Merge(Fields(p, "energy", "energy_regen_start_time", "shield_end_time", "remaining_energy_video_count", "last_energy_video_unix"))
-        };
+        JsonObject player = Fields(p, "energy", "energy_regen_start_time", "shield_end_time", "remaining_energy_video_count", "last_energy_video_unix");
+        player["current_combat_key"] = p.currentCombatKey;
+        return new JsonObject { ["player"] = player };
     }
 
     /// <summary>The key proves the result: SHA-256 of key_isWin_seconds. A win takes the pillage; a faster win earns more stars.</summary>
@@ -608,18 +607,5 @@ public class GameServerState
             changed.Add(type);
         }
         return new JsonObject { ["player"] = Fields(p, changed.Distinct().ToArray()) };
-    }
-}
-
-static class JsonObjectExtensions
-{
-    public static JsonObject Merge(this JsonObject target, JsonObject more)
-    {
-        foreach (var pair in more.ToList())
-        {
-            more.Remove(pair.Key);
-            target[pair.Key] = pair.Value;
-        }
-        return target;
     }
 }
