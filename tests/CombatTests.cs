@@ -97,7 +97,8 @@ public class CombatTests
     [Fact]
     public void ACombatSendsCavesInWavesUntilOneSideIsGoneThenPaysTheWinner()
     {
-        FindMatch(60, 1);
+        // The first wave: Mudmole's fast skill hits with a particle, Sparkler's throws a sprite.
+        FindMatch(60, 1, p => { p.monsters[0].monsterId = 1; p.monsters[1].monsterId = 3; p.monsters[2].monsterId = 1; });
         Menus.pvpMenu.onStartCombatButtonPress();
         TestHost.RunUntil(() => SceneManager.activeSceneName == "Combat" && Host.assets.combatEffects.startCombatEffectUi != null);
         PlayerLoop.RunFrames(2);
