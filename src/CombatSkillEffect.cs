@@ -183,5 +183,6 @@ public class CombatSkillEffectHeal : CombatSkillEffect
         MonsterCombat owner = skillEffect.OwnerOfAttribute(caster, target);
         int healAmount = Mathf.CeilToInt(skillEffect.amount * owner.attributes[skillEffect.amountOfAttribute].value);
         target.attributes[AttributeType.CurrentHp].value = Math.Min(target.attributes[AttributeType.CurrentHp].value + healAmount, target.attributes[AttributeType.Stamina].value);
+        target.healedTween.StartTween();
     }
 }

@@ -436,7 +436,7 @@ public class MonsterCombat : MonoBehaviour
 
     private List<MonsterCombat> SelectEnemies(int skillEffectTargetCount)
     {
-        Dictionary<long, Monster> enemyMonsters = combatSceneProperties.combatWorld.enemyMonstersInCombat;
+        Dictionary<long, Monster> enemyMonsters = teamId == 0 ? combatSceneProperties.combatWorld.enemyMonstersInCombat : combatSceneProperties.combatWorld.myMonstersInCombat;
         List<long> enemyMonstersKeyList = new List<long>(enemyMonsters.Keys);
         List<MonsterCombat> skilEffectTargets = new List<MonsterCombat>();
         skilEffectTargets.AddRange(monsterAttackCollider.GetEnemiesInRange(skillEffectTargetCount));
@@ -468,7 +468,7 @@ public class MonsterCombat : MonoBehaviour
 
     private List<MonsterCombat> SelectAllies(int skillEffectTargetCount)
     {
-        Dictionary<long, Monster> myMonsters = combatSceneProperties.combatWorld.myMonstersInCombat;
+        Dictionary<long, Monster> myMonsters = teamId == 0 ? combatSceneProperties.combatWorld.myMonstersInCombat : combatSceneProperties.combatWorld.enemyMonstersInCombat;
         List<long> myMonstersKeyList = new List<long>(myMonsters.Keys);
         List<MonsterCombat> skilEffectTargets = new List<MonsterCombat>();
 

@@ -210,6 +210,26 @@ public class CombatTests
         Assert.Equal(3.5f, World.transform.localScale.x, 2);
     }
 
+    [Fact]
+    public void EachTeamsSkillsHitTheOtherTeamAndHelpTheirOwn()
+    {
+        FindMatch(1, 1);
+        Menus.pvpMenu.onStartCombatButtonPress();
+        RunUntilCombat();
+        PlayerLoop.RunFrame();
+        System.Reflection.MethodInfo select = typeof(MonsterCombat).GetMethod("SelectSkillTargets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        foreach (Monster caster in new[] { World.myMonstersInCombat.Values.First(), World.enemyMonstersInCombat.Values.First() })
+        {
+            int team = caster.monsterCombat.teamId;
+            var fireRain = (Dictionary<TargetType, List<MonsterCombat>>)select.Invoke(caster.monsterCombat, new object[] { SkillCollection.skillConfigs[5] });
+            var bloom = (Dictionary<TargetType, List<MonsterCombat>>)select.Invoke(caster.monsterCombat, new object[] { SkillCollection.skillConfigs[6] });
+            Assert.Equal(3, fireRain[TargetType.Enemy].Count);
+            Assert.All(fireRain[TargetType.Enemy], t => Assert.NotEqual(team, t.teamId));
+            Assert.Equal(2, bloom[TargetType.Ally].Count);
+            Assert.All(bloom[TargetType.Ally], t => Assert.Equal(team, t.teamId));
+        }
+    }
+
     static MonsterCombat Combatant(int monsterId, int team)
     {
         Monster monster = UnityEngine.Object.Instantiate(Host.assets.caveManager.monsterPrefab);
@@ -245,6 +265,7 @@ public class CombatTests
 
         new CombatSkillEffectHeal(melee).Apply(air, Effect("\"effect_type\": \"heal\", \"amount\": 0.5, \"amount_of_attribute\": \"stamina\", \"owner_of_attribute\": \"target\", \"target_type\": \"ally\", \"target_count\": 1"));
         Assert.Equal(1000, melee.attributes[AttributeType.CurrentHp].value);
+        Assert.Equal(Color.green, melee.healedTween.currentSpriteRenderer.color);
 
         SkillEffect warCry = Effect("\"effect_type\": \"buff\", \"amount\": 0.2, \"amount_of_attribute\": \"attack\", \"owner_of_attribute\": \"self\", \"buff_attribute\": \"attack\", \"target_type\": \"self\", \"target_count\": 1");
         var buff = new CombatSkillEffectBuff(air);

@@ -103,6 +103,19 @@ public class SplashTests
     }
 
     [Fact]
+    public void ANameSentWhileTheServerIsDownCreatesTheAccountOnReconnect()
+    {
+        CreateAccountMenu createAccount = TestHost.StartToCreateAccount();
+        TestHost.serverState.unavailable = true;
+        TestHost.CreateAccount(createAccount, "Wren");
+        TestHost.RunUntil(() => MessageDialogue.isActive && TestHost.Dialog.confirmButtonText.text == "Reconnect");
+        TestHost.serverState.unavailable = false;
+        TestHost.Dialog.OnConfirmButtonPress();
+        TestHost.RunUntilBase();
+        Assert.Equal("Wren", GameState.me.playerName);
+    }
+
+    [Fact]
     public void DebugModeIsReadOnceFromTheShippedFile()
     {
         TestHost.StartToCreateAccount();

@@ -41,8 +41,9 @@ public static class GameServerApp
                 return;
             }
             string call = ((string)context.Request.RouteValues["call"] ?? "").Trim('/');
+            // A repeated field (a retried call sends its form again) counts once, by its last value.
             IFormCollection form = context.Request.HasFormContentType ? await context.Request.ReadFormAsync() : FormCollection.Empty;
-            string answer = state.Handle(call, form.ToDictionary(f => f.Key, f => f.Value.ToString()));
+            string answer = state.Handle(call, form.ToDictionary(f => f.Key, f => f.Value[f.Value.Count - 1]));
             if (answer == null)
             {
                 context.Response.StatusCode = 404;
