@@ -156,7 +156,7 @@ public class BaseScene : Scene, ControlInterface
         if (isNewInteraction)
         {
             baseSceneProperties.initialDragPosition = worldMousePos;
-            baseSceneProperties.initialTapTime = GameUtil.CurrentTimestamp();
+            baseSceneProperties.initialTapTime = (long)(Time.time * 1000);
         }
         else
         {
@@ -193,7 +193,7 @@ public class BaseScene : Scene, ControlInterface
 
         Vector2 worldMousePos = Camera.main.ScreenToWorldPoint(position);
 
-        if ((GameUtil.CurrentTimestamp() - baseSceneProperties.initialTapTime) >= 1f)
+        if (((long)(Time.time * 1000) - baseSceneProperties.initialTapTime) >= 1000)
         {
             return;
         }
@@ -262,6 +262,7 @@ public class BaseScene : Scene, ControlInterface
     void LoadMessageSummaryRes(string res)
     {
         JSONNode json = NetworkManager.DeserializeJson(res);
+        if (json == null) return;
 
         // any thing returned count > 0
         if (json["count"].AsInt > 0)

@@ -159,6 +159,7 @@ public class CaveManager : ScriptableObject
     private void changeMonsterPositionRes(string res) {
         MessageDialogue.Hide();
         JSONNode json = NetworkManager.DeserializeJson(res, true);
+        if (json == null) return;
         Monster monA = interChangeMonsters[0];
         Monster monB = interChangeMonsters[1];
 
@@ -194,10 +195,16 @@ public class CaveManager : ScriptableObject
     }
 
     /// <summary>
-    /// Clears both lookups and resets isInitialized so init() can rebuild everything.
+    /// Clears both lookups, destroys the empty-cave slot and resets isInitialized so init() can
+    /// rebuild everything.
     /// </summary>
     public void destroyAllCaveAndMonsters()
     {
+        if (emptyCave != null)
+        {
+            Destroy(emptyCave.gameObject);
+        }
+
         foreach (KeyValuePair<int, Monster> kvp in this.monsters)
         {
             Destroy(kvp.Value.gameObject);

@@ -135,8 +135,9 @@ public class CombatScene : Scene, ControlInterface
                 combatSceneProperties.initialDragPosition = position;
                 combatSceneProperties.onDragPosition = position;
 
-                int currTime = GameUtil.CurrentTimestamp();
-                if (!doubleClickFirstClick && (currTime - combatSceneProperties.initialTapTime) < DOUBLE_CLICK_TIME_DELTA)
+                // In milliseconds, so the 0.35 s window is measured.
+                long currTime = (long)(Time.time * 1000);
+                if (!doubleClickFirstClick && (currTime - combatSceneProperties.initialTapTime) < DOUBLE_CLICK_TIME_DELTA * 1000)
                 {
                     // Second click of a double tap. Zoom
                     combatSceneProperties.combatWorld.ToggleZoom();

@@ -24,7 +24,7 @@ public class DamagedTween : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
             currentSpriteRenderer.color = Color.white;
             yield return new WaitForSeconds(0.1f);
-            isTweenActive = false;
         }
+        isTweenActive = false;
     }
 }

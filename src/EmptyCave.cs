@@ -58,7 +58,6 @@ public class EmptyCave : MonoBehaviour
 
         CaveManager caveManager = baseSceneProperties.caveManager;
         caveManager.destroyAllCaveAndMonsters();
-        Destroy(gameObject);
         caveManager.init();
     }
 }

@@ -25,7 +25,7 @@ public class HealedTween : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
             currentSpriteRenderer.color = Color.white;
             yield return new WaitForSeconds(0.1f);
-            isTweenActive = false;
         }
+        isTweenActive = false;
     }
 }

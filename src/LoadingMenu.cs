@@ -53,6 +53,7 @@ public class LoadingMenu : MonoBehaviour
 		transform.SetAsLastSibling();
 
 		//Set percentage as 0 after displaying
+		displayAmount = 0f;
 		SetLoadingPercent(0);
 	}
 

@@ -51,6 +51,7 @@ public class MessageMenu : SubMenu
         (currentMenuManager as BaseMenuManager).overlayMenu.ShowMessageButtonNotification(false);
 
         SimpleJSON.JSONNode jsonNode = NetworkManager.DeserializeJson(res);
+        if (jsonNode == null) return;
         // The response must contain a player_messages array. An empty array shows the no-message
         // text.
         SimpleJSON.JSONArray messages = jsonNode["player_messages"] as SimpleJSON.JSONArray;

@@ -149,6 +149,7 @@ public class MessagePanel : MonoBehaviour
         MessageDialogue.Hide();
 
         SimpleJSON.JSONNode jsonNode = NetworkManager.DeserializeJson(res);
+        if (jsonNode == null) return;
 
         // Hidden, not destroyed, so the menu can reuse the panel; the menu then recounts.
         gameObject.SetActive(false);
@@ -183,6 +184,7 @@ public class MessagePanel : MonoBehaviour
         MessageDialogue.Hide();
 
         SimpleJSON.JSONNode jsonNode = NetworkManager.DeserializeJson(res);
+        if (jsonNode == null) return;
 
         SimpleJSON.JSONNode player = jsonNode["player"];
         SimpleJSON.JSONNode claimData = jsonNode["claim_data"];

@@ -143,16 +143,16 @@ public class Monster : MonoBehaviour
             var addedPositionOffset = 0.4f;
             // Drops the sprite by 0.4 and the collider offset by the same 0.4, so Center stays on
             // the sprite.
-            currentSpriteRenderer.transform.position = new Vector3(currentSpriteRenderer.transform.position.x, currentSpriteRenderer.transform.position.y - addedPositionOffset, currentSpriteRenderer.transform.position.z);
+            currentSpriteRenderer.transform.localPosition = new Vector3(currentSpriteRenderer.transform.localPosition.x, currentSpriteRenderer.transform.localPosition.y - addedPositionOffset, currentSpriteRenderer.transform.localPosition.z);
             monsterCollider.offset = new Vector2(monsterCollider.offset.x, monsterCollider.offset.y - addedPositionOffset);
 
             // The aura circle sits at the collider's vertical offset, read after any air shift.
-            var circleRarityPos = new Vector3(transform.position.x, transform.position.y + monsterCollider.offset.y, transform.position.z);
+            var circleRarityPos = new Vector3(transform.position.x, transform.position.y + monsterCollider.offset.y * transform.lossyScale.y, transform.position.z);
             rarityCircleHolder.transform.position = circleRarityPos;
         }
         else
         {
-            var circleRarityPos = new Vector3(transform.position.x, transform.position.y + monsterCollider.offset.y, transform.position.z);
+            var circleRarityPos = new Vector3(transform.position.x, transform.position.y + monsterCollider.offset.y * transform.lossyScale.y, transform.position.z);
             rarityCircleHolder.transform.position = circleRarityPos;
         }
         // Square circle twice the collider width; e.g. colSize.x 0.6 gives scale 1.2 by 1.2.

@@ -230,9 +230,18 @@ public class MonsterCombat : MonoBehaviour
 
     public void PerformingSkill()
     {
-        // A caster that died or was stunned before the hit applies nothing.
+        // A caster that died or was stunned before the hit applies nothing, and what it queued is
+        // dropped so its next skill does not apply it too.
         if (!IsAlive || (combatSkillEffectHandlers[SkillEffectType.Stun] as CombatSkillEffectStun).IsStun)
         {
+            foreach (MonsterCombat target in currentTargets.Append(this))
+            {
+                if (target != null)
+                {
+                    target.receivedSkillEffects.Remove(this);
+                    target.receivedSkillVisuals.Remove(this);
+                }
+            }
             return;
         }
 
@@ -450,7 +459,7 @@ public class MonsterCombat : MonoBehaviour
                 enemyMonstersKeyList.Remove(skilEffectTargets[i].playerMonsterData.id);
             }
 
-            skillEffectTargetCount = Mathf.Min(skillEffectTargetCount, enemyMonstersKeyList.Count);
+            skillEffectTargetCount = Mathf.Min(skillEffectTargetCount - skilEffectTargets.Count, enemyMonstersKeyList.Count);
             for (var i = 0; i < skillEffectTargetCount; i++)
             {
                 var randomMonsterEnemyIndex = UnityEngine.Random.Range(0, enemyMonstersKeyList.Count);

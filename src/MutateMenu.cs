@@ -171,6 +171,7 @@ public class MutateMenu : Menu
         MessageDialogue.Hide();
         // Player totals and monster fields are taken from the server reply, not worked out here.
         JSONNode jn = NetworkManager.DeserializeJson(res, true);
+        if (jn == null) return;
         GameState.me.UpdateGold(jn["player"]["gold"].AsInt, mutateButton.transform);
         GameState.me.UpdateXp(jn["player"]["xp"].AsInt, mutateButton.transform);
         GameState.me.Power = jn["player"]["power"].AsInt;

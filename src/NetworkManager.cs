@@ -159,7 +159,7 @@ public class NetworkManager : MonoBehaviour {
 	public static bool HasDbDuplicate(string res) {
 		var rootNode = JSONNode.Parse (res);
 		if (rootNode != null) {
-			if (rootNode ["error"] != null && rootNode ["message"].Value == "ER_DUP_ENTRY") {
+			if (rootNode ["error"] != null && rootNode ["error"] ["message"].Value == "ER_DUP_ENTRY") {
 				return true;
 			}
 		}

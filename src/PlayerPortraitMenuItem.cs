@@ -61,8 +61,9 @@ public class PlayerPortraitMenuItem : MonoBehaviour {
 
 	public void changePlayerPortraitDataRes(string res){
 		MessageDialogue.Hide ();
-		// Local state changes only after the server answers, so a failed request leaves the old
+		// Local state changes only after the server accepts, so a refused request leaves the old
 		// portrait chosen.
+		if (NetworkManager.DeserializeJson (res) == null) return;
 		GameState.me.playerPortraitId = currentPortraitId;
 		this.baseSceneProperties.baseMenuManager.overlayMenu.setPlayerProfileImage ();
 		this.baseSceneProperties.baseMenuManager.playerPortraitMenu.setChosenPortraitIndex (currentPortraitId);

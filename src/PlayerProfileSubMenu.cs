@@ -44,6 +44,7 @@ public class PlayerProfileSubMenu : SubMenu {
 	public void getMondexDataRes(string res){
 		MessageDialogue.Hide ();
 		var json = NetworkManager.DeserializeJson (res);
+		if (json == null) return;
 		// If mondex_obtained is absent, the codex gets an empty string instead of a null value.
 		var monsterDepotData = GameUtil.Present (json ["player"] ["mondex_obtained"]) ? json ["player"] ["mondex_obtained"].Value : string.Empty;
 		((BaseMenuManager)currentMenuManager).monDexMenu.initializeMondexData ( monsterDepotData);
@@ -71,6 +72,7 @@ public class PlayerProfileSubMenu : SubMenu {
 	public void getPlayerPortraitDataRes(string res){
 		MessageDialogue.Hide ();
 		var json = NetworkManager.DeserializeJson (res);
+		if (json == null) return;
 		// Same fallback as the codex: if portraits_obtained is absent, the portrait menu gets an
 		// empty string.
 		var monsterDepotData = GameUtil.Present (json ["player"] ["portraits_obtained"]) ? json ["player"] ["portraits_obtained"].Value : string.Empty;

@@ -87,10 +87,12 @@ public class PreloadManager : MonoBehaviour {
 	private void PreloadStaticData_LoadInitialData(string[] res) {
 		var verRes = res [0];
 		var verResJson = NetworkManager.DeserializeJson (verRes) as JSONArray;
+		if (verResJson == null) return;
 		PreloadStaticData_CheckDataToLoad (verResJson);
 
 		var constantRes = res [1];
 		var constantJson = NetworkManager.DeserializeJson (constantRes) as JSONArray;
+		if (constantJson == null) return;
 		for (int i = 0; i < constantJson.Count; ++i) {
 			var name = constantJson [i] ["name"].Value;
 			if (name != null) {
@@ -184,6 +186,7 @@ public class PreloadManager : MonoBehaviour {
 	private void PreloadStaticData_OnDataLoaded(string[] resArray, List<string> configNames, List<int> configVersions, List<bool> isServerDatas) {
 		for (int i = 0, length = resArray.Length; i < length; ++i) {
 			var json = NetworkManager.DeserializeJson (resArray [i]) as JSONArray;
+			if (json == null) return;
 
 			var configName = configNames [i];
 			var configVersion = configVersions [i];
@@ -239,6 +242,7 @@ public class PreloadManager : MonoBehaviour {
 
 	private void OnGameLoginSuccess(string res) {
 		var json2 = NetworkManager.DeserializeJson (res);
+		if (json2 == null) return;
 		if (GameUtil.Present (json2 ["player_token"])) {
 			GameState.me.GameAccessToken = json2 ["player_token"].Value;
 			PreloadGame (PreloadStatus.GameRetrievePlayerData);
@@ -270,6 +274,7 @@ public class PreloadManager : MonoBehaviour {
 
 	private void SetupPlayerData(string res) {
 		var rootNode = NetworkManager.DeserializeJson (res);
+		if (rootNode == null) return;
 		var playerNode = rootNode ["player"];
 		if (playerNode.Value != null && playerNode.Value != "null") {
 			GameState.me.LoadData (rootNode);

@@ -52,6 +52,7 @@ public class PvpMenu : Menu {
 	private void findMatchRes(string res){
 		MessageDialogue.Hide ();
 		JSONNode jsonArrray = NetworkManager.DeserializeJson (res);
+		if (jsonArrray == null) return;
 
 		// Hides all pooled panels first, so panels left over from a larger earlier match do not
 		// stay visible.

@@ -34,6 +34,8 @@ public class ShowNextWaveMenu : Menu
     //local
     private float playerTimeSpawned;
     private float enemyTimeSpawned;
+    private Coroutine playerTimeCoroutine;
+    private Coroutine enemyTimeCoroutine;
 
 
     //============================================================
@@ -148,9 +150,10 @@ public class ShowNextWaveMenu : Menu
     public void setPlayerRemainingTimeBar()
     {
         playerTimeSpawned = Time.time;
-        // A new enumerator is passed here, so earlier running loops are not the ones stopped.
-        StopCoroutine(calculatePlayerTime());
-        StartCoroutine(calculatePlayerTime());
+        // The earlier running loop is stopped, so only one updates the bar.
+        if (playerTimeCoroutine != null)
+            StopCoroutine(playerTimeCoroutine);
+        playerTimeCoroutine = StartCoroutine(calculatePlayerTime());
     }
 
     IEnumerator calculatePlayerTime()
@@ -166,8 +169,9 @@ public class ShowNextWaveMenu : Menu
     public void setEnemyRemainingTimeBar()
     {
         enemyTimeSpawned = Time.time;
-        StopCoroutine(calculateEnemyTime());
-        StartCoroutine(calculateEnemyTime());
+        if (enemyTimeCoroutine != null)
+            StopCoroutine(enemyTimeCoroutine);
+        enemyTimeCoroutine = StartCoroutine(calculateEnemyTime());
     }
 
     IEnumerator calculateEnemyTime()

@@ -104,6 +104,7 @@ public class SplashScene : Scene
     void CheckGameStatusRes(string res)
     {
         SimpleJSON.JSONNode jsonNode = NetworkManager.DeserializeJson(res);
+        if (jsonNode == null) return;
 
         // Replaces the cached status so the next check uses the server's value.
         GameState.me.gameStatus = jsonNode["player"]["game_status"].Value;
@@ -147,7 +148,7 @@ public class SplashScene : Scene
 
     protected override void OnPreloadStatusUpdateEvent_GameLoginNoAccount(bool isDoing)
     {
-        base.OnPreloadStatusUpdateEvent_GameLogin(isDoing);
+        base.OnPreloadStatusUpdateEvent_GameLoginNoAccount(isDoing);
         splashSceneProperties.splashMenuManager.splashOverlayMenu.ShowMessage(false, null);
         splashSceneProperties.splashMenuManager.createAccountMenu.show();
     }

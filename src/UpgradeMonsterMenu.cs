@@ -313,6 +313,7 @@ public class UpgradeMonsterMenu : MonsterMenu
 
         // res string to JSON object
         JSONNode result = NetworkManager.DeserializeJson(res, true);
+        if (result == null) return;
 
         // update player's xp
         GameState.me.UpdateXp(result["player"]["xp"].AsInt, levelUpButton.transform);
@@ -386,6 +387,7 @@ public class UpgradeMonsterMenu : MonsterMenu
 
         // res string to JSON object
         JSONNode result = NetworkManager.DeserializeJson(res, true);
+        if (result == null) return;
 
         // update player's xp
         GameState.me.UpdateXp(result["player"]["xp"].AsInt, gradeUpButton.transform);

@@ -12,7 +12,7 @@ public class VideoAdsManager
 
     public static bool IsReady()
     {
-        return Advertisement.IsReady();
+        return Advertisement.IsReady(placementId);
     }
 
     public static void ShowAds(GameDelegate afterVideoAdFinishedFunc)
@@ -44,6 +44,7 @@ public class VideoAdsManager
         MessageDialogue.Hide();
 
         JSONNode json = NetworkManager.DeserializeJson(res);
+        if (json == null) return;
         GameState.me.videoKey = json["player"]["current_video_key"].Value;
 
         ShowOptions options = new ShowOptions();

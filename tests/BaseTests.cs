@@ -116,11 +116,13 @@ public class BaseTests
         TestHost.StartPlayer("Dot", 1, NoGeneration);
         CloseDialog();
 
+        EmptyCave firstEmptyCave = Caves.emptyCave;
         TestHost.Tap(Caves.emptyCave.transform.position);
         Assert.Equal("Buy a new cave for 1,000 Gold and 1,000 Orbs?", TestHost.Dialog.messageText.text);
         TestHost.Dialog.OnConfirmButtonPress();
         TestHost.RunUntil(() => Caves.caves.Count == 2 && Caves.monsters.Count == 6);
         Assert.Equal(-5.6f, Caves.emptyCave.transform.position.y, 3);
+        Assert.True(firstEmptyCave == null);
         Assert.Equal((4000, 4000), (GameState.me.Gold, GameState.me.Xp));
         Assert.Equal(2, GameState.me.playerCaves.Count);
 

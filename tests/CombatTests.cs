@@ -200,10 +200,14 @@ public class CombatTests
         Assert.Equal(1f, World.transform.localScale.x);
         Touches(At(0, center, TouchPhase.Ended), At(1, center, TouchPhase.Ended));
 
-        // Both taps within one clock second, as the game counts them.
-        while (DateTime.UtcNow.Millisecond > 700) System.Threading.Thread.Sleep(20);
+        // Taps half a second apart are no double tap; two within 0.35 s are.
+        PlayerLoop.RunFrames(15);
         Touches(At(0, center, TouchPhase.Began));
         Touches(At(0, center, TouchPhase.Ended));
+        PlayerLoop.RunFrames(15);
+        Touches(At(0, center, TouchPhase.Began));
+        Touches(At(0, center, TouchPhase.Ended));
+        Assert.Equal(1f, World.transform.localScale.x, 2);
         Touches(At(0, center, TouchPhase.Began));
         Touches(At(0, center, TouchPhase.Ended));
         PlayerLoop.RunFrames(60);
@@ -213,7 +217,7 @@ public class CombatTests
     [Fact]
     public void EachTeamsSkillsHitTheOtherTeamAndHelpTheirOwn()
     {
-        FindMatch(1, 1);
+        FindMatch(1, 30);
         Menus.pvpMenu.onStartCombatButtonPress();
         RunUntilCombat();
         PlayerLoop.RunFrame();
@@ -227,6 +231,39 @@ public class CombatTests
             Assert.All(fireRain[TargetType.Enemy], t => Assert.NotEqual(team, t.teamId));
             Assert.Equal(2, bloom[TargetType.Ally].Count);
             Assert.All(bloom[TargetType.Ally], t => Assert.Equal(team, t.teamId));
+        }
+
+        // One enemy in range and more elsewhere: the skill still takes three, that one first.
+        TestHost.RunUntil(() => World.enemyMonstersInCombat.Count >= 4 && World.myMonstersInCombat.Count > 0);
+        MonsterCombat me = World.myMonstersInCombat.Values.First().monsterCombat;
+        MonsterCombat near = World.enemyMonstersInCombat.Values.First().monsterCombat;
+        List<MonsterCombat> inRange = TestHost.Field<List<MonsterCombat>>(TestHost.Field<MonsterAttackCollider>(me, "monsterAttackCollider"), "enemiesInRange");
+        inRange.Clear();
+        inRange.Add(near);
+        var targets = (Dictionary<TargetType, List<MonsterCombat>>)select.Invoke(me, new object[] { SkillCollection.skillConfigs[5] });
+        Assert.Equal(3, targets[TargetType.Enemy].Count);
+        Assert.Same(near, targets[TargetType.Enemy][0]);
+    }
+
+    [Fact]
+    public void ACasterStunnedBeforeItsSkillLandsDropsWhatTheSkillQueued()
+    {
+        FindMatch(1, 1);
+        Menus.pvpMenu.onStartCombatButtonPress();
+        RunUntilCombat();
+        PlayerLoop.RunFrame();
+        MonsterCombat caster = World.myMonstersInCombat.Values.First().monsterCombat;
+        MonsterCombat enemy = World.enemyMonstersInCombat.Values.First().monsterCombat;
+        caster.OnEnemyInRange();
+        Assert.True(caster.isPerformingSkill);
+        var handlers = TestHost.Field<Dictionary<SkillEffectType, CombatSkillEffect>>(caster, "combatSkillEffectHandlers");
+        handlers[SkillEffectType.Stun].Apply(enemy, Effect("\"effect_type\": \"stun\", \"target_type\": \"enemy\", \"target_count\": 1"));
+
+        caster.PerformingSkill();
+        foreach (Monster m in World.myMonstersInCombat.Values.Concat(World.enemyMonstersInCombat.Values))
+        {
+            var queued = TestHost.Field<Dictionary<MonsterCombat, List<SkillEffect>>>(m.monsterCombat, "receivedSkillEffects");
+            Assert.False(queued.ContainsKey(caster) && queued[caster].Count > 0);
         }
     }
 
@@ -290,5 +327,18 @@ public class CombatTests
         Assert.True(stun.IsStun && melee.isPerformingSkill);
         stun.UpdateCombatTime(13.1f);
         Assert.False(stun.IsStun || melee.isPerformingSkill);
+
+        // The air sprite drops as far as its collider in the combat scale, so Center stays on it.
+        Assert.Equal(0.8f * air.transform.lossyScale.y, air.monster.Center.y - air.monster.currentSpriteRenderer.transform.position.y, 3);
+
+        // A hit while the damage flash runs starts no second flash.
+        PlayerLoop.RunFrames(20);
+        new CombatSkillEffectDamage(ranged).Apply(air, hit);
+        PlayerLoop.RunFrames(20);
+        for (int i = 0; i < 20; i++)
+        {
+            PlayerLoop.RunFrame();
+            Assert.Equal(Color.white, ranged.damagedTween.currentSpriteRenderer.color);
+        }
     }
 }

@@ -24,6 +24,14 @@ public class ProfileTests
     {
         ServerPlayer lea = Start(p => p.mondex = new SortedSet<int> { 2, 5 });
         PlayerProfileSubMenu profile = (PlayerProfileSubMenu)Menus.overlayMenu.subMenus[1];
+        TestHost.serverState.maintenance = true;
+        profile.OnMondexButtonPress();
+        profile.OnPlayerPortraitButtonPress();
+        TestHost.RunUntil(() => MessageDialogue.isActive && TestHost.Dialog.messageText.text.Contains("under maintenance"));
+        PlayerLoop.RunFrames(2);
+        Assert.DoesNotContain(Debug.messages, m => m.Contains("NullReferenceException"));
+        TestHost.serverState.maintenance = false;
+
         profile.show();
         Assert.Equal(("Lea", GameUtil.FormatInteger(GameState.me.Power)), (profile.playerName.text, profile.combatPowerText.text));
         Assert.Equal(System.DateTimeOffset.FromUnixTimeSeconds(lea.createdAt).ToString("yyyy-MM-dd"), profile.joinDate.text);
@@ -60,6 +68,12 @@ public class ProfileTests
         Assert.Equal(new[] { 0, 3 }, items.Keys.OrderBy(k => k));
         Assert.True(items[0].chosenImage.gameObject.activeSelf && !items[3].chosenImage.gameObject.activeSelf);
 
+        lea.mondex.Clear();
+        items[3].onPress();
+        TestHost.RunUntil(() => MessageDialogue.isActive && TestHost.Dialog.messageText.text.Contains("This portrait is locked."));
+        Assert.Equal(0, GameState.me.playerPortraitId);
+        Assert.True(items[0].chosenImage.gameObject.activeSelf);
+        lea.mondex.Add(3);
         items[3].onPress();
         TestHost.RunUntil(() => MessageDialogue.isActive && TestHost.Dialog.messageText.text == "Profile image is changed.");
         Assert.Equal(3, lea.profileImageId);

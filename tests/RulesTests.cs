@@ -197,6 +197,7 @@ public class RulesTests
         Assert.False(MessageDialogue.isActive);
 
         Assert.NotNull(NetworkManager.DeserializeJson("{\"error\": {\"message\": \"x\"}}", false));
+        Assert.True(NetworkManager.HasDbDuplicate("{\"error\": {\"message\": \"ER_DUP_ENTRY\"}}"));
         Assert.Equal(3, NetworkManager.DeserializeJson("{\"player\": {\"gold\": 3}}")["player"]["gold"].AsInt);
     }
 

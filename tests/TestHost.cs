@@ -142,8 +142,6 @@ public static class TestHost
     /// <summary>A tap on the screen where the world point is, through the input component.</summary>
     public static void Tap(Vector3 world)
     {
-        // The game times a tap in whole clock seconds: tap early in one.
-        while (DateTime.UtcNow.Millisecond > 700) System.Threading.Thread.Sleep(20);
         Vector3 screen = Camera.main.WorldToScreenPoint(world);
         Input.SetTouches(new Touch { position = screen, phase = TouchPhase.Began });
         PlayerLoop.RunFrame();

@@ -29,7 +29,7 @@ namespace UnityEngine.Advertisements
             nextResult = ShowResult.Finished;
         }
 
-        public static bool IsReady() { return isInitialized; }
+        public static bool IsReady(string placementId) { return isInitialized; }
 
         public static void Show(string placementId, ShowOptions options)
         {
