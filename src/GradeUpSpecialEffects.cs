@@ -51,7 +51,7 @@ public class GradeUpSpecialEffects : MonoBehaviour
                 staticGradeStars[i].SetActive(true);
                 animatingGradeStars[i].gameObject.SetActive(true);
 
-                //Then, if i <= previousStarcount<
+                //Then, if i <= prevNumOfStars, the star is not new
                 if (i <= prevNumOfStars)
                 {
                     animatingGradeStars[i].GetComponent<Animator>().SetBool("IsNewStar", false);

@@ -38,7 +38,7 @@ public class LoadingMenu : MonoBehaviour
 		displayAmount = 0f;
 	}
 
-	//Показать меню
+	//Show the menu
 	public void show()
 	{
 		gameObject.SetActive(true);

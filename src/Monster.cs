@@ -387,7 +387,7 @@ public class MonsterAnimController : MonoBehaviour
             }
             else
             {
-                monster.monsterCombat.PlayVisualDie(); // kalo udah mati, harus di-checks disini coba, soalnya HP diupdate disini
+                monster.monsterCombat.PlayVisualDie(); // a monster that died meanwhile is checked here, since its HP was updated here
             }
         }
     }

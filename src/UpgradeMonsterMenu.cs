@@ -125,7 +125,7 @@ public class UpgradeMonsterMenu : MonsterMenu
             gradeUpButton.gameObject.SetActive(false);
         }
 
-        // lets grade up toh? 
+        // or grade up?
         else if (currentMonsterGrade < Constants.MAX_MONSTER_GRADE)
         {
             upgradeType = UpgradeType.GradeUp;
