@@ -63,10 +63,10 @@ public class CaveManager : ScriptableObject
         // cave, with rows 2.8 units apart, so with 3 caves y = -8.4.
         if (numOfCaves < Constants.MAX_CAVE_ALLOWED)
         {
-            Vector3 xs = emptyCavePrefab.transform.position;
-            xs.y = -caves.Count * 2.8f;
+            Vector3 emptyCavePos = emptyCavePrefab.transform.position;
+            emptyCavePos.y = -caves.Count * 2.8f;
 
-            this.emptyCave = Instantiate(emptyCavePrefab, xs, Quaternion.identity);
+            this.emptyCave = Instantiate(emptyCavePrefab, emptyCavePos, Quaternion.identity);
             this.emptyCave.init(caves.Count);
         }
     }

@@ -127,14 +127,14 @@ public class CombatWorld : MonoBehaviour {
 
     void StopCombat()
     {
-        List<long> keys1 = new List<long>(myMonstersInCombat.Keys);
-        foreach (long monsterId in keys1)
+        List<long> myMonsterIds = new List<long>(myMonstersInCombat.Keys);
+        foreach (long monsterId in myMonsterIds)
         {
             myMonstersInCombat[monsterId].monsterCombat.attributes[AttributeType.CurrentHp].value = 0;
             myMonstersInCombat[monsterId].VisualIdle();
         }
-        List<long> keys2 = new List<long>(enemyMonstersInCombat.Keys);
-        foreach (long monsterId in keys2)
+        List<long> enemyMonsterIds = new List<long>(enemyMonstersInCombat.Keys);
+        foreach (long monsterId in enemyMonsterIds)
         {
             enemyMonstersInCombat[monsterId].monsterCombat.attributes[AttributeType.CurrentHp].value = 0;
             enemyMonstersInCombat[monsterId].VisualIdle();

@@ -25,11 +25,11 @@ public class DebugManager {
 
 		isInit = true;
 
-		TextAsset art = (TextAsset) Resources.Load("hardcodeJson/debug_mode", typeof(TextAsset));
+		TextAsset debugModeAsset = (TextAsset) Resources.Load("hardcodeJson/debug_mode", typeof(TextAsset));
 		// A missing asset or bad JSON turns debug mode off. Fields read before the failure keep
 		// their values.
 		try {
-			JSONNode json = NetworkManager.DeserializeJson(art.text, true);
+			JSONNode json = NetworkManager.DeserializeJson(debugModeAsset.text, true);
 			isDebugMode = json["is_debug"].AsBool;
 
 			myMonsterId = json["my_monster_id"].AsInt;

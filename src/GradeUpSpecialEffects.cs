@@ -23,10 +23,10 @@ public class GradeUpSpecialEffects : MonoBehaviour
     /// </summary>
     public void setMonsterInfo(int monsterId, int prevNumOfStars, int nextNumOfStars)
     {
-        MonsterConfig testMonsterConfig = MonsterCollection.monsterConfigs[monsterId];
+        MonsterConfig monsterConfig = MonsterCollection.monsterConfigs[monsterId];
 
         Vector3 updatedSpriteVectorPosition = currentMonsterSpriteRenderer.GetComponent<RectTransform>().localPosition;
-        if (testMonsterConfig.monsterType == MonsterType.AIR_RANGE)
+        if (monsterConfig.monsterType == MonsterType.AIR_RANGE)
         {
             // Air monsters are drawn 150 units lower; all others sit at 0.
             updatedSpriteVectorPosition.y = -150;

@@ -27,20 +27,20 @@ public class MonDexMenu : Menu
 
         foreach (KeyValuePair<int, MonsterConfig> entry in MonsterCollection.monsterConfigs)
         {
-            MonDexItem currentMonInstace;
+            MonDexItem currentMonInstance;
 
             // The prefab reference becomes the first cell; the rest are cloned into the container.
             if(monDexItemHolder.Count == 0)
             {
-                currentMonInstace = mondexItemPrefab;
+                currentMonInstance = mondexItemPrefab;
             } else
             {
-                currentMonInstace = Instantiate(mondexItemPrefab, mondexItemContainer.transform, false);
+                currentMonInstance = Instantiate(mondexItemPrefab, mondexItemContainer.transform, false);
             }
 
             // Keyed by the config's id field. A duplicate id makes Add throw.
-            monDexItemHolder.Add(entry.Value.id, currentMonInstace);
-            currentMonInstace.init(entry.Value.id, entry.Value.FullBodyPortrait);
+            monDexItemHolder.Add(entry.Value.id, currentMonInstance);
+            currentMonInstance.init(entry.Value.id, entry.Value.FullBodyPortrait);
         }
     }
 

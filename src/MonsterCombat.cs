@@ -341,12 +341,12 @@ public class MonsterCombat : MonoBehaviour
                GameUtil.EditorError(receivedSkillEffect.effectType + " not handled yet");
             }
         }
-        var currentHpStatsChange = attributes[AttributeType.CurrentHp].value;
-        if (currentHpStatsChange != currentHpStatsBefore)
+        var currentHpStatsAfter = attributes[AttributeType.CurrentHp].value;
+        if (currentHpStatsAfter != currentHpStatsBefore)
         {
             var jsonData = new JSONClass();
             // Positive for healing, negative for damage; e.g. 120 to 95 sends change -25.
-            jsonData["change"].AsInt = currentHpStatsChange - currentHpStatsBefore;
+            jsonData["change"].AsInt = currentHpStatsAfter - currentHpStatsBefore;
             onMonsterHpChange.Invoke(monster, jsonData);
         }
         if (!IsAlive)
@@ -447,39 +447,39 @@ public class MonsterCombat : MonoBehaviour
     {
         Dictionary<long, Monster> enemyMonsters = teamId == 0 ? combatSceneProperties.combatWorld.enemyMonstersInCombat : combatSceneProperties.combatWorld.myMonstersInCombat;
         List<long> enemyMonstersKeyList = new List<long>(enemyMonsters.Keys);
-        List<MonsterCombat> skilEffectTargets = new List<MonsterCombat>();
-        skilEffectTargets.AddRange(monsterAttackCollider.GetEnemiesInRange(skillEffectTargetCount));
+        List<MonsterCombat> skillEffectTargets = new List<MonsterCombat>();
+        skillEffectTargets.AddRange(monsterAttackCollider.GetEnemiesInRange(skillEffectTargetCount));
 
         // Enemies in range come first; only if there are fewer than asked are random others added,
         // excluding those already chosen by id.
-        if (skilEffectTargets.Count < skillEffectTargetCount && skilEffectTargets.Count < enemyMonsters.Count)
+        if (skillEffectTargets.Count < skillEffectTargetCount && skillEffectTargets.Count < enemyMonsters.Count)
         {
-            for (var i = 0; i < skilEffectTargets.Count; i++)
+            for (var i = 0; i < skillEffectTargets.Count; i++)
             {
-                enemyMonstersKeyList.Remove(skilEffectTargets[i].playerMonsterData.id);
+                enemyMonstersKeyList.Remove(skillEffectTargets[i].playerMonsterData.id);
             }
 
-            skillEffectTargetCount = Mathf.Min(skillEffectTargetCount - skilEffectTargets.Count, enemyMonstersKeyList.Count);
+            skillEffectTargetCount = Mathf.Min(skillEffectTargetCount - skillEffectTargets.Count, enemyMonstersKeyList.Count);
             for (var i = 0; i < skillEffectTargetCount; i++)
             {
                 var randomMonsterEnemyIndex = UnityEngine.Random.Range(0, enemyMonstersKeyList.Count);
                 var randomMonsterEnemyKey = enemyMonstersKeyList[randomMonsterEnemyIndex];
                 MonsterCombat targetMonsterCombat = enemyMonsters[randomMonsterEnemyKey].monsterCombat;
 
-                skilEffectTargets.Add(targetMonsterCombat);
+                skillEffectTargets.Add(targetMonsterCombat);
                 // Picked keys are removed, so no enemy is chosen twice.
                 enemyMonstersKeyList.RemoveAt(randomMonsterEnemyIndex);
             }
         }
 
-        return skilEffectTargets;
+        return skillEffectTargets;
     }
 
     private List<MonsterCombat> SelectAllies(int skillEffectTargetCount)
     {
         Dictionary<long, Monster> myMonsters = teamId == 0 ? combatSceneProperties.combatWorld.myMonstersInCombat : combatSceneProperties.combatWorld.enemyMonstersInCombat;
         List<long> myMonstersKeyList = new List<long>(myMonsters.Keys);
-        List<MonsterCombat> skilEffectTargets = new List<MonsterCombat>();
+        List<MonsterCombat> skillEffectTargets = new List<MonsterCombat>();
 
         // Up to targetCount distinct allies at random, clamped to the number present.
         skillEffectTargetCount = Mathf.Min(skillEffectTargetCount, myMonsters.Count);
@@ -489,11 +489,11 @@ public class MonsterCombat : MonoBehaviour
             var randomMonsterMyKey = myMonstersKeyList[randomMonsterMyIndex];
             MonsterCombat targetMonsterCombat = myMonsters[randomMonsterMyKey].monsterCombat;
 
-            skilEffectTargets.Add(targetMonsterCombat);
+            skillEffectTargets.Add(targetMonsterCombat);
             myMonstersKeyList.RemoveAt(randomMonsterMyIndex);
         }
 
-        return skilEffectTargets;
+        return skillEffectTargets;
     }
 
     public bool IsAlive

@@ -22,7 +22,7 @@ public class MutateMenu : Menu
     public Text rarityFailCountText;
 
     private int requiredGold;
-    private int sMutaterequiredGold;
+    private int sMutateRequiredGold;
     private Monster currentMonster;
 
     private int newMondexRegistered;
@@ -48,9 +48,9 @@ public class MutateMenu : Menu
 
     public void setMonsterDetails()
     {
-        PlayerMonsterData tempPmData = currentMonster.playerMonsterData;
-        MonsterConfig monsterConfig = tempPmData.MonsterConfig;
-        int rarity = tempPmData.rarity;
+        PlayerMonsterData playerMonsterData = currentMonster.playerMonsterData;
+        MonsterConfig monsterConfig = playerMonsterData.MonsterConfig;
+        int rarity = playerMonsterData.rarity;
 
         // At max rarity there is no next rarity to name, so the chance text and bar are replaced.
         if (rarity >= Constants.MAX_MONSTER_RARITY)
@@ -90,7 +90,7 @@ public class MutateMenu : Menu
 
         // Costs grow with rarity squared: rarity 3 costs 9,000 gold, and 18,000 for the s-mutate.
         requiredGold = rarity * rarity * 1000;
-        sMutaterequiredGold = rarity * rarity * 1000 * 2;
+        sMutateRequiredGold = rarity * rarity * 1000 * 2;
 
         switch (currentMonster.playerMonsterData.MonsterConfig.monsterType)
         {
@@ -105,9 +105,9 @@ public class MutateMenu : Menu
 
         }
         requiredGoldText.text = string.Format("{0}", GameUtil.FormatInteger(requiredGold));
-        sMutateGoldRequiredText.text = string.Format("{0}", GameUtil.FormatInteger(sMutaterequiredGold));
+        sMutateGoldRequiredText.text = string.Format("{0}", GameUtil.FormatInteger(sMutateRequiredGold));
         monsterDetailsAnimator.speed = 2f;
-        monsterDetailsAnimator.SetInteger("monster_id", tempPmData.monsterId);
+        monsterDetailsAnimator.SetInteger("monster_id", playerMonsterData.monsterId);
         monsterDetailsAnimator.SetTrigger("fast_skill");
 
         sMutateButtonMonsterImage.sprite = currentMonster.playerMonsterData.MonsterConfig.FullBodyPortrait;
@@ -128,7 +128,7 @@ public class MutateMenu : Menu
 
     public void OnSMutateButtonPress()
     {
-        if (GameState.me.Gold < sMutaterequiredGold)
+        if (GameState.me.Gold < sMutateRequiredGold)
         {
             insufficientGoldEvent.Invoke();
         }
@@ -170,32 +170,32 @@ public class MutateMenu : Menu
     {
         MessageDialogue.Hide();
         // Player totals and monster fields are taken from the server reply, not worked out here.
-        JSONNode jn = NetworkManager.DeserializeJson(res, true);
-        if (jn == null) return;
-        GameState.me.UpdateGold(jn["player"]["gold"].AsInt, mutateButton.transform);
-        GameState.me.UpdateXp(jn["player"]["xp"].AsInt, mutateButton.transform);
-        GameState.me.Power = jn["player"]["power"].AsInt;
+        JSONNode json = NetworkManager.DeserializeJson(res, true);
+        if (json == null) return;
+        GameState.me.UpdateGold(json["player"]["gold"].AsInt, mutateButton.transform);
+        GameState.me.UpdateXp(json["player"]["xp"].AsInt, mutateButton.transform);
+        GameState.me.Power = json["player"]["power"].AsInt;
         // Old rarity and id are read before the monster is overwritten so the effect can show
         // both.
         int prevRarity = currentMonster.playerMonsterData.rarity;
         int prevMonsterId = currentMonster.playerMonsterData.monsterId;
-        int nextRarity = jn["player_monster"]["rarity"].AsInt;
-        int nextMonsterId = jn["player_monster"]["monster_id"].AsInt;
-        int newMonsterCharacteristic = jn["player_monster"]["characteristic"].AsInt;
+        int nextRarity = json["player_monster"]["rarity"].AsInt;
+        int nextMonsterId = json["player_monster"]["monster_id"].AsInt;
+        int newMonsterCharacteristic = json["player_monster"]["characteristic"].AsInt;
 
-        MutateSpecialEffects tempMutateSpecialEffect = (currentMenuManager as BaseMenuManager).sceneProperties.specialEffectsMenuManager.mutateEffectMenu;
-        tempMutateSpecialEffect.gameObject.SetActive(true);
-        tempMutateSpecialEffect.setMonsterInfo(prevMonsterId, nextMonsterId, prevRarity, nextRarity, newMonsterCharacteristic);
+        MutateSpecialEffects mutateSpecialEffect = (currentMenuManager as BaseMenuManager).sceneProperties.specialEffectsMenuManager.mutateEffectMenu;
+        mutateSpecialEffect.gameObject.SetActive(true);
+        mutateSpecialEffect.setMonsterInfo(prevMonsterId, nextMonsterId, prevRarity, nextRarity, newMonsterCharacteristic);
 
-        newMondexRegistered = jn["new_mondex_registered"].AsInt;
-        newPortraitRegistered = jn["new_portrait_registered"].AsInt;
+        newMondexRegistered = json["new_mondex_registered"].AsInt;
+        newPortraitRegistered = json["new_portrait_registered"].AsInt;
         (currentMenuManager as BaseMenuManager).sceneProperties.playSoundFx((currentMenuManager as BaseMenuManager).sceneProperties.monsterMutateSoundFx);
 
         // The monster changes only after the effect has its old and new values.
         currentMonster.playerMonsterData.rarity = nextRarity;
         currentMonster.playerMonsterData.monsterId = nextMonsterId;
         currentMonster.playerMonsterData.CharacteristicId = newMonsterCharacteristic;
-        currentMonster.playerMonsterData.mutateFailCount = jn["player_monster"]["mutate_fail_count"].AsInt;
+        currentMonster.playerMonsterData.mutateFailCount = json["player_monster"]["mutate_fail_count"].AsInt;
         currentMonster.UpdateMonsterId(currentMonster.playerMonsterData, false);
 
         // Refreshes this menu and the stats menu behind it with the new costs and stats.

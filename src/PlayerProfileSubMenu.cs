@@ -46,8 +46,8 @@ public class PlayerProfileSubMenu : SubMenu {
 		var json = NetworkManager.DeserializeJson (res);
 		if (json == null) return;
 		// If mondex_obtained is absent, the codex gets an empty string instead of a null value.
-		var monsterDepotData = GameUtil.Present (json ["player"] ["mondex_obtained"]) ? json ["player"] ["mondex_obtained"].Value : string.Empty;
-		((BaseMenuManager)currentMenuManager).monDexMenu.initializeMondexData ( monsterDepotData);
+		var obtainedMondexData = GameUtil.Present (json ["player"] ["mondex_obtained"]) ? json ["player"] ["mondex_obtained"].Value : string.Empty;
+		((BaseMenuManager)currentMenuManager).monDexMenu.initializeMondexData ( obtainedMondexData);
 		((BaseMenuManager)currentMenuManager).monDexMenu.show ();
 	}
 
@@ -75,8 +75,8 @@ public class PlayerProfileSubMenu : SubMenu {
 		if (json == null) return;
 		// Same fallback as the codex: if portraits_obtained is absent, the portrait menu gets an
 		// empty string.
-		var monsterDepotData = GameUtil.Present (json ["player"] ["portraits_obtained"]) ? json ["player"] ["portraits_obtained"].Value : string.Empty;
-		((BaseMenuManager)currentMenuManager).playerPortraitMenu.initializePortraitData ( monsterDepotData);
+		var obtainedPortraitData = GameUtil.Present (json ["player"] ["portraits_obtained"]) ? json ["player"] ["portraits_obtained"].Value : string.Empty;
+		((BaseMenuManager)currentMenuManager).playerPortraitMenu.initializePortraitData ( obtainedPortraitData);
 		((BaseMenuManager)currentMenuManager).playerPortraitMenu.show (); 
 	}
 

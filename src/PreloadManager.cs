@@ -241,15 +241,15 @@ public class PreloadManager : MonoBehaviour {
 	}
 
 	private void OnGameLoginSuccess(string res) {
-		var json2 = NetworkManager.DeserializeJson (res);
-		if (json2 == null) return;
-		if (GameUtil.Present (json2 ["player_token"])) {
-			GameState.me.GameAccessToken = json2 ["player_token"].Value;
+		var json = NetworkManager.DeserializeJson (res);
+		if (json == null) return;
+		if (GameUtil.Present (json ["player_token"])) {
+			GameState.me.GameAccessToken = json ["player_token"].Value;
 			PreloadGame (PreloadStatus.GameRetrievePlayerData);
 		} else {
 			PreloadGame (PreloadStatus.GameLoginNoAccount);
-			if (json2 ["warning"] != null) {
-				MessageDialogue.ShowMessage ((string)json2 ["warning"] ["message"], MessageDialogue.Type.Close, null, null, false, null);
+			if (json ["warning"] != null) {
+				MessageDialogue.ShowMessage ((string)json ["warning"] ["message"], MessageDialogue.Type.Close, null, null, false, null);
 			}
 		}
 

@@ -51,8 +51,8 @@ public class PvpMenu : Menu {
 
 	private void findMatchRes(string res){
 		MessageDialogue.Hide ();
-		JSONNode jsonArrray = NetworkManager.DeserializeJson (res);
-		if (jsonArrray == null) return;
+		JSONNode json = NetworkManager.DeserializeJson (res);
+		if (json == null) return;
 
 		// Hides all pooled panels first, so panels left over from a larger earlier match do not
 		// stay visible.
@@ -66,7 +66,7 @@ public class PvpMenu : Menu {
 		PlayerData pvpTarget = GameState.pvpTarget;;
 		// Loads into the shared GameState.pvpTarget instance, so the combat scene reads the same
 		// opponent data.
-		pvpTarget.LoadData (jsonArrray ["target_data"]);
+		pvpTarget.LoadData (json ["target_data"]);
 
 		for(int i = 0; i < GameState.pvpTarget.playerCaves.Count ; i++){
 			NextWaveMonsterImageHolder nextWaveMonsterImageHolder;
@@ -122,8 +122,8 @@ public class PvpMenu : Menu {
 		playerCombatPowerText.text = string.Format("{0}", GameUtil.FormatInteger( GameState.me.Power));
 		pvpTargetCombatPowerText.text = string.Format("{0}", GameUtil.FormatInteger( GameState.pvpTarget.Power));
 
-		int pillagableGoldResource = jsonArrray ["pillagable_resource"] ["gold"].AsInt;
-		int pillagableXpResource = jsonArrray ["pillagable_resource"] ["xp"].AsInt;
+		int pillagableGoldResource = json ["pillagable_resource"] ["gold"].AsInt;
+		int pillagableXpResource = json ["pillagable_resource"] ["xp"].AsInt;
 		pillagableCoinResourceText.text = string.Format("{0}", GameUtil.FormatInteger(pillagableGoldResource));
 		pillagableExpResourceText.text = string.Format("{0}", GameUtil.FormatInteger(pillagableXpResource));
 		// The menu is shown only once the match data has filled in all panels.

@@ -137,9 +137,9 @@ public class SettingsSubMenu : SubMenu
         /// The failure payload is cast straight to string, so FbManager must pass a message string
         /// here.
         /// </summary>
-        private void OnFbInitFail(object var)
+        private void OnFbInitFail(object failure)
         {
-            MessageDialogue.ShowMessage((string) var, MessageDialogue.Type.Close, null, null, false, null, null);
+            MessageDialogue.ShowMessage((string) failure, MessageDialogue.Type.Close, null, null, false, null, null);
         }
 
         private void LinkGameRes(string res)

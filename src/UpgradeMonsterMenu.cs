@@ -97,8 +97,8 @@ public class UpgradeMonsterMenu : MonsterMenu
         int currentMonsterGrade = playerMonsterData.grade;
         // Start as the current values and are changed below to the values after the next upgrade,
         // which feed the preview stats.
-        int tempNewVal = currentMonsterLevel;				// new level
-        int tempNewGrade = currentMonsterGrade;				// new grade
+        int newLevel = currentMonsterLevel;				// new level
+        int newGrade = currentMonsterGrade;				// new grade
 
         // =================================================================
         // Determine max level / grade
@@ -109,7 +109,7 @@ public class UpgradeMonsterMenu : MonsterMenu
             // Level up always takes priority: grade up is offered only once the level reaches
             // MAX_MONSTER_LEVEL.
             upgradeType = UpgradeType.LevelUp;
-            tempNewVal = currentMonsterLevel + 1;
+            newLevel = currentMonsterLevel + 1;
 
             // ================================================================
             // Show monster stats and hide button
@@ -129,10 +129,10 @@ public class UpgradeMonsterMenu : MonsterMenu
         else if (currentMonsterGrade < Constants.MAX_MONSTER_GRADE)
         {
             upgradeType = UpgradeType.GradeUp;
-            tempNewGrade = currentMonsterGrade + 1;
+            newGrade = currentMonsterGrade + 1;
             // A grade up resets the level to 1, so the preview stats are computed for level 1 at
             // the next grade; for example grade 2 at max level previews grade 3, level 1.
-            tempNewVal = 1;
+            newLevel = 1;
 
             // ================================================================
             // Show monster stats and button
@@ -184,17 +184,17 @@ public class UpgradeMonsterMenu : MonsterMenu
         {
             // show monster stats with arrow
             preHpText.text = GameUtil.FormatInteger(playerMonsterData.Stamina);
-            postHpText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(MonsterCollection.Stamina(monsterConfig, currentMonsterRarity, tempNewGrade, tempNewVal, monsterCharacteristicConfig)));
+            postHpText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(MonsterCollection.Stamina(monsterConfig, currentMonsterRarity, newGrade, newLevel, monsterCharacteristicConfig)));
             preHpText.gameObject.SetActive(true);
             hpArrow.SetActive(true);
 
             preAttackText.text = GameUtil.FormatInteger(playerMonsterData.Attack);
-            postAttackText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(MonsterCollection.Attack(monsterConfig, currentMonsterRarity, tempNewGrade, tempNewVal, monsterCharacteristicConfig)));
+            postAttackText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(MonsterCollection.Attack(monsterConfig, currentMonsterRarity, newGrade, newLevel, monsterCharacteristicConfig)));
             preAttackText.gameObject.SetActive(true);
             attackArrow.SetActive(true);
 
             preDefenseText.text = GameUtil.FormatInteger(playerMonsterData.Defense);
-            postDefenseText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(MonsterCollection.Defense(monsterConfig, currentMonsterRarity, tempNewGrade, tempNewVal, monsterCharacteristicConfig)));
+            postDefenseText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(MonsterCollection.Defense(monsterConfig, currentMonsterRarity, newGrade, newLevel, monsterCharacteristicConfig)));
             // Unlike the HP and attack values, defense also sets the text colour in addition to
             // the rich-text tag.
             postDefenseText.color = Constants.STATS_UP_COLOR;
@@ -206,7 +206,7 @@ public class UpgradeMonsterMenu : MonsterMenu
             {
                 preLevelText.text = GameUtil.FormatInteger(currentMonsterLevel);
                 preLevelText.GetComponent<NicerOutline>().enabled = false;
-                postLevelText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(tempNewVal));
+                postLevelText.text = string.Format("<color='#{0}'>{1}</color>", ColorUtility.ToHtmlStringRGB(Constants.STATS_UP_COLOR), GameUtil.FormatInteger(newLevel));
                 postLevelText.gameObject.SetActive(true);
                 levelArrow.SetActive(true);
             }
@@ -214,7 +214,7 @@ public class UpgradeMonsterMenu : MonsterMenu
             {
                 // During a grade up the level label shows the reset level 1 with an outline, not
                 // the current level.
-                preLevelText.text = tempNewVal.ToString();
+                preLevelText.text = newLevel.ToString();
                 preLevelText.GetComponent<NicerOutline>().enabled = true;
                 postLevelText.gameObject.SetActive(false);
                 levelArrow.SetActive(false);
@@ -245,7 +245,7 @@ public class UpgradeMonsterMenu : MonsterMenu
         }
 
         // show grade stars
-        HighlightGradeStar(currentMonsterGrade, tempNewGrade);
+        HighlightGradeStar(currentMonsterGrade, newGrade);
     }
 
     /// <summary>
@@ -416,11 +416,11 @@ public class UpgradeMonsterMenu : MonsterMenu
         // display front-end interface
         SetMonsterDetails();
 
-        GradeUpSpecialEffects tempSpEf = (currentMenuManager as BaseMenuManager).sceneProperties.specialEffectsMenuManager.gradeUpEffectMenu;
-        tempSpEf.gameObject.SetActive(true);
+        GradeUpSpecialEffects gradeUpEffect = (currentMenuManager as BaseMenuManager).sceneProperties.specialEffectsMenuManager.gradeUpEffectMenu;
+        gradeUpEffect.gameObject.SetActive(true);
         // Passes the previous grade as grade - 1, relying on the grade having gone up by exactly
         // one.
-        tempSpEf.setMonsterInfo(currentMonster.playerMonsterData.monsterId, currentMonster.playerMonsterData.grade - 1,currentMonster.playerMonsterData.grade);
+        gradeUpEffect.setMonsterInfo(currentMonster.playerMonsterData.monsterId, currentMonster.playerMonsterData.grade - 1,currentMonster.playerMonsterData.grade);
     }
 
     public  void ShowGradeUpImage()
