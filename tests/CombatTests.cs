@@ -233,8 +233,13 @@ public class CombatTests
             Assert.All(bloom[TargetType.Ally], t => Assert.Equal(team, t.teamId));
         }
 
-        // One enemy in range and more elsewhere: the skill still takes three, that one first.
-        TestHost.RunUntil(() => World.enemyMonstersInCombat.Count >= 4 && World.myMonstersInCombat.Count > 0);
+        // One enemy in range and more elsewhere: the skill still takes three, that one first. Both
+        // sides are kept alive until the opponent's second wave has come.
+        TestHost.RunUntil(() =>
+        {
+            foreach (Monster m in World.myMonstersInCombat.Values.Concat(World.enemyMonstersInCombat.Values)) m.monsterCombat.attributes[AttributeType.CurrentHp].value = 1000000;
+            return World.enemyMonstersInCombat.Count >= 4 && World.myMonstersInCombat.Count > 0;
+        });
         MonsterCombat me = World.myMonstersInCombat.Values.First().monsterCombat;
         MonsterCombat near = World.enemyMonstersInCombat.Values.First().monsterCombat;
         List<MonsterCombat> inRange = TestHost.Field<List<MonsterCombat>>(TestHost.Field<MonsterAttackCollider>(me, "monsterAttackCollider"), "enemiesInRange");
