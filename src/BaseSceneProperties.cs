@@ -24,7 +24,7 @@ public class BaseSceneProperties : SceneProperties
     // Buildings
     static Vector3 XP_GENERATOR_POS = new Vector3(1.0f, 2.8f, -0.1f);
     static Vector3 GOLD_GENERATOR_POS = new Vector3(-1.0f, 2.8f, -0.1f);
-    static Vector3 MONDEX_BUILDING_POS = new Vector3(0 + 1.84f, 2.8f, -0.1f);
+    static Vector3 MONDEX_BUILDING_POS = new Vector3(1.84f, 2.8f, -0.1f);
 
     // Surface
     static Vector3 SURFACE_POS = new Vector3(0f, 6.1f);

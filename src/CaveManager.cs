@@ -257,8 +257,7 @@ public class CaveManager : ScriptableObject
 
     public static BuyCaveCostObj BuyCaveCost(int currentCaveCount)
     {
-        BuyCaveCostObj o = new BuyCaveCostObj(currentCaveCount);
-        return o;
+        return new BuyCaveCostObj(currentCaveCount);
     }
 
     public void showSwapArrow() {

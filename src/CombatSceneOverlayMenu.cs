@@ -57,7 +57,7 @@ public class CombatSceneOverlayMenu : Menu
     /// </summary>
     public void updateHpPercent(int teamId, float monsterHpPercent,bool withTween)
     {
-        if(gameObject.activeSelf && withTween != false)
+        if(gameObject.activeSelf && withTween)
         {
             string method;
             float currentAmount;
@@ -84,16 +84,15 @@ public class CombatSceneOverlayMenu : Menu
     }
     private void UpdateMyHpImage(float value)
     {
-        // The team id is passed as a float to match UpdateHpImage and is cast back to int there.
-        UpdateHpImage((float)Team.TEAM_PLAYER, value);
+        UpdateHpImage((int)Team.TEAM_PLAYER, value);
     }
     private void UpdateEnemyHpImage(float value)
     {
-        UpdateHpImage((float)Team.TEAM_OPPONENT, value);
+        UpdateHpImage((int)Team.TEAM_OPPONENT, value);
     }
-    private void UpdateHpImage(float teamId, float value)
+    private void UpdateHpImage(int teamId, float value)
     {
-        if ((int)teamId == (int)Team.TEAM_PLAYER)
+        if (teamId == (int)Team.TEAM_PLAYER)
         {
             myMonsterHpImage.fillAmount = value;
         }

@@ -28,8 +28,7 @@ public class CombatSkillEffectDamage : CombatSkillEffect
         MonsterCombat owner = skillEffect.OwnerOfAttribute(caster, target);
         int damage = Mathf.CeilToInt(skillEffect.amount * (owner.attributes[skillEffect.amountOfAttribute].value * owner.attributes[skillEffect.amountOfAttribute].value / (owner.attributes[skillEffect.amountOfAttribute].value + target.attributes[AttributeType.Defense].value)) * typeEffectiveness);
         damage += 1;
-        int min = 0;
-        target.attributes[AttributeType.CurrentHp].value = Mathf.Max(min, target.attributes[AttributeType.CurrentHp].value - damage);
+        target.attributes[AttributeType.CurrentHp].value = Mathf.Max(0, target.attributes[AttributeType.CurrentHp].value - damage);
         target.damagedTween.StartTween();
     }
 

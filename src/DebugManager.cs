@@ -25,7 +25,7 @@ public class DebugManager {
 
 		isInit = true;
 
-		TextAsset debugModeAsset = (TextAsset) Resources.Load("hardcodeJson/debug_mode", typeof(TextAsset));
+		TextAsset debugModeAsset = Resources.Load<TextAsset>("hardcodeJson/debug_mode");
 		// A missing asset or bad JSON turns debug mode off. Fields read before the failure keep
 		// their values.
 		try {

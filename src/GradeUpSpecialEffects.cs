@@ -54,7 +54,7 @@ public class GradeUpSpecialEffects : MonoBehaviour
                 //Then, if i <= prevNumOfStars, the star is not new
                 if (i <= prevNumOfStars)
                 {
-                    animatingGradeStars[i].GetComponent<Animator>().SetBool("IsNewStar", false);
+                    animatingGradeStars[i].SetBool("IsNewStar", false);
                 }
             }
             else

@@ -12,7 +12,7 @@ public class MenuManager : ScriptableObject {
 	protected List<Menu> showingMenuStack;
 
 	public virtual void init () {
-		uiCanvas = Instantiate (uiCanvasPrefab) as Canvas;
+		uiCanvas = Instantiate (uiCanvasPrefab);
 
 		showingMenuStack = new List<Menu> ();
 	}

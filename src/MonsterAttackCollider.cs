@@ -65,8 +65,6 @@ public class MonsterAttackCollider : MonoBehaviour
         // Returns the earliest-entered enemies; a count over the list size is clamped, so fewer
         // may come back.
         count = Mathf.Min(count, enemiesInRange.Count);
-        List<MonsterCombat> enemies = enemiesInRange.GetRange(0, count);
-
-        return enemies;
+        return enemiesInRange.GetRange(0, count);
     }
 }

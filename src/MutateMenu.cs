@@ -55,7 +55,7 @@ public class MutateMenu : Menu
         // At max rarity there is no next rarity to name, so the chance text and bar are replaced.
         if (rarity >= Constants.MAX_MONSTER_RARITY)
         {
-            chanceToRarityUp.text = string.Format("Max Rarity Achieved.\nYou can still mutate to change the species and type of monster.");
+            chanceToRarityUp.text = "Max Rarity Achieved.\nYou can still mutate to change the species and type of monster.";
             rarityUpBar.SetActive(false);
         }
         else
@@ -104,8 +104,8 @@ public class MutateMenu : Menu
                 break;
 
         }
-        requiredGoldText.text = string.Format("{0}", GameUtil.FormatInteger(requiredGold));
-        sMutateGoldRequiredText.text = string.Format("{0}", GameUtil.FormatInteger(sMutateRequiredGold));
+        requiredGoldText.text = GameUtil.FormatInteger(requiredGold);
+        sMutateGoldRequiredText.text = GameUtil.FormatInteger(sMutateRequiredGold);
         monsterDetailsAnimator.speed = 2f;
         monsterDetailsAnimator.SetInteger("monster_id", playerMonsterData.monsterId);
         monsterDetailsAnimator.SetTrigger("fast_skill");

@@ -41,7 +41,7 @@ public class MutateSpecialEffects : MonoBehaviour
 
     public void setMonsterInfo(int prevMonsterId, int nextMonsterId, int prevRarity, int newRarity, int monsterCharacteristicId)
     {
-        firstInfoBox.gameObject.gameObject.SetActive(false);
+        firstInfoBox.gameObject.SetActive(false);
         // Puts the info box back hidden at its start spot so each run starts the same.
         firstInfoBox.transform.position = firstInfoBoxDefaultPos.position;
         setMutateBg(prevRarity);
@@ -59,14 +59,14 @@ public class MutateSpecialEffects : MonoBehaviour
 
         if (prevMonsterConfig.monsterType == MonsterType.AIR_RANGE)
         {
-            RectTransform tempRect = preMonsterSpriteRenderer.GetComponent<RectTransform>();
-            preMonsterSpriteRenderer.GetComponent<RectTransform>().localPosition = new Vector3(tempRect.localPosition.x, -150f, tempRect.localPosition.z);
+            RectTransform spriteRect = preMonsterSpriteRenderer.GetComponent<RectTransform>();
+            spriteRect.localPosition = new Vector3(spriteRect.localPosition.x, -150f, spriteRect.localPosition.z);
         }
 
         if (nextMonsterConfig.monsterType == MonsterType.AIR_RANGE)
         {
-            RectTransform tempRect = nextMonsterSpriteRenderer.GetComponent<RectTransform>();
-            nextMonsterSpriteRenderer.GetComponent<RectTransform>().localPosition = new Vector3(tempRect.localPosition.x, -150f, tempRect.localPosition.z);
+            RectTransform spriteRect = nextMonsterSpriteRenderer.GetComponent<RectTransform>();
+            spriteRect.localPosition = new Vector3(spriteRect.localPosition.x, -150f, spriteRect.localPosition.z);
         }
 
         gameObject.SetActive(true);
@@ -83,7 +83,7 @@ public class MutateSpecialEffects : MonoBehaviour
         string mutationResult_monsterSpecies = string.Empty;
         if (prevMonsterId == nextMonsterId)
         {
-            mutationResult_monsterSpecies = string.Format("Monster species remains the same");
+            mutationResult_monsterSpecies = "Monster species remains the same";
         }
         else
         {
@@ -93,7 +93,7 @@ public class MutateSpecialEffects : MonoBehaviour
         string mutationResult_rarity = string.Empty;
         if (prevRarity == this.newRarity)
         {
-            mutationResult_rarity = string.Format("Rarity remains the same");
+            mutationResult_rarity = "Rarity remains the same";
         }
         else
         {

@@ -68,8 +68,7 @@ public class PlayerPortraitMenuItem : MonoBehaviour {
 		this.baseSceneProperties.baseMenuManager.overlayMenu.setPlayerProfileImage ();
 		this.baseSceneProperties.baseMenuManager.playerPortraitMenu.setChosenPortraitIndex (currentPortraitId);
 
-		string message = string.Format ("Profile image is changed.");
-		MessageDialogue.ShowMessage(message, MessageDialogue.Type.Confirm, onConfirmProfileImageChanged);
+		MessageDialogue.ShowMessage("Profile image is changed.", MessageDialogue.Type.Confirm, onConfirmProfileImageChanged);
 	}
 
 	public void onConfirmProfileImageChanged(){

@@ -249,7 +249,7 @@ public class PreloadManager : MonoBehaviour {
 		} else {
 			PreloadGame (PreloadStatus.GameLoginNoAccount);
 			if (json ["warning"] != null) {
-				MessageDialogue.ShowMessage ((string)json ["warning"] ["message"], MessageDialogue.Type.Close, null, null, false, null);
+				MessageDialogue.ShowMessage (json ["warning"] ["message"], MessageDialogue.Type.Close, null, null, false, null);
 			}
 		}
 

@@ -63,7 +63,7 @@ public class PvpMenu : Menu {
 			playerPanels [j].gameObject.SetActive (false);
 		}
 
-		PlayerData pvpTarget = GameState.pvpTarget;;
+		PlayerData pvpTarget = GameState.pvpTarget;
 		// Loads into the shared GameState.pvpTarget instance, so the combat scene reads the same
 		// opponent data.
 		pvpTarget.LoadData (json ["target_data"]);
@@ -82,12 +82,11 @@ public class PvpMenu : Menu {
 
 			// Each cave has exactly three slots, and every slot id must be a key in
 			// playerMonsters, or the lookup throws.
-			List<PlayerMonsterData> tmpMonsterSlots = new List<PlayerMonsterData> {
+			List<PlayerMonsterData> monsterSlots = new List<PlayerMonsterData> {
 				pvpTarget.playerMonsters[pvpTarget.playerCaves[i].slotMonsterIds[0]],
 				pvpTarget.playerMonsters[pvpTarget.playerCaves[i].slotMonsterIds[1]],
 				pvpTarget.playerMonsters[pvpTarget.playerCaves[i].slotMonsterIds[2]]
 			};
-			List<PlayerMonsterData> monsterSlots = tmpMonsterSlots;
 
 			nextWaveMonsterImageHolder.Init(monsterSlots);
 
@@ -104,12 +103,11 @@ public class PvpMenu : Menu {
 			nextWaveMonsterImageHolder.gameObject.SetActive (true);
 
 
-			List<PlayerMonsterData> tmpMonsterSlots = new List<PlayerMonsterData> {
+			List<PlayerMonsterData> monsterSlots = new List<PlayerMonsterData> {
 				GameState.me.playerMonsters[GameState.me.playerCaves[i].slotMonsterIds[0]],
 				GameState.me.playerMonsters[GameState.me.playerCaves[i].slotMonsterIds[1]],
 				GameState.me.playerMonsters[GameState.me.playerCaves[i].slotMonsterIds[2]]
 			};
-			List<PlayerMonsterData> monsterSlots = tmpMonsterSlots;
 
 			nextWaveMonsterImageHolder.Init(monsterSlots);
 
@@ -119,13 +117,13 @@ public class PvpMenu : Menu {
 		pvpTargetProfileImage.sprite = GameState.PortraitImage (pvpTarget.playerPortraitId);
 		playerProfileNameText.text =  GameState.me.playerName;
 		pvpTargetProfileNameText.text = pvpTarget.playerName;
-		playerCombatPowerText.text = string.Format("{0}", GameUtil.FormatInteger( GameState.me.Power));
-		pvpTargetCombatPowerText.text = string.Format("{0}", GameUtil.FormatInteger( GameState.pvpTarget.Power));
+		playerCombatPowerText.text = GameUtil.FormatInteger( GameState.me.Power);
+		pvpTargetCombatPowerText.text = GameUtil.FormatInteger( GameState.pvpTarget.Power);
 
 		int pillagableGoldResource = json ["pillagable_resource"] ["gold"].AsInt;
 		int pillagableXpResource = json ["pillagable_resource"] ["xp"].AsInt;
-		pillagableCoinResourceText.text = string.Format("{0}", GameUtil.FormatInteger(pillagableGoldResource));
-		pillagableExpResourceText.text = string.Format("{0}", GameUtil.FormatInteger(pillagableXpResource));
+		pillagableCoinResourceText.text = GameUtil.FormatInteger(pillagableGoldResource);
+		pillagableExpResourceText.text = GameUtil.FormatInteger(pillagableXpResource);
 		// The menu is shown only once the match data has filled in all panels.
 		show ();
 	}

@@ -86,7 +86,7 @@ public class ResourceBar : MonoBehaviour {
     }
 
     protected virtual void UpdateDisplay(int value) {
-        resourceText.text = string.Format("{0}", (GameUtil.FormatInteger(value)));
+        resourceText.text = GameUtil.FormatInteger(value);
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public class ShieldBar : MonoBehaviour
             // With no active shield the text is cleared even when a remaining time is stored.
             if (GameState.me.IsShieldActive() == true)
             {
-                shieldTimeText.text = String.Format("{0}", GameUtil.ConvertToHMS(remainingShieldTime.Value, false, true));
+                shieldTimeText.text = GameUtil.ConvertToHMS(remainingShieldTime.Value, false, true);
             }
 
             else

@@ -161,7 +161,7 @@ public class ShowNextWaveMenu : Menu
         while (true)
         {
             // The bar's x scale grows from 0 and reaches 1 after 10 seconds, with no upper limit.
-            playerRemainingSpawnTimeBar.transform.localScale = new Vector3((Time.time - playerTimeSpawned) / 10f / 1f, playerRemainingSpawnTimeBar.transform.localScale.y, playerRemainingSpawnTimeBar.transform.localScale.z);
+            playerRemainingSpawnTimeBar.transform.localScale = new Vector3((Time.time - playerTimeSpawned) / 10f, playerRemainingSpawnTimeBar.transform.localScale.y, playerRemainingSpawnTimeBar.transform.localScale.z);
             yield return new WaitForEndOfFrame();
         }
     }
@@ -178,7 +178,7 @@ public class ShowNextWaveMenu : Menu
     {
         while (true)
         {
-            enemyRemainingSpawnTimeBar.transform.localScale = new Vector3((Time.time - enemyTimeSpawned) / 10f / 1f, enemyRemainingSpawnTimeBar.transform.localScale.y, enemyRemainingSpawnTimeBar.transform.localScale.z);
+            enemyRemainingSpawnTimeBar.transform.localScale = new Vector3((Time.time - enemyTimeSpawned) / 10f, enemyRemainingSpawnTimeBar.transform.localScale.y, enemyRemainingSpawnTimeBar.transform.localScale.z);
             yield return new WaitForEndOfFrame();
         }
     }

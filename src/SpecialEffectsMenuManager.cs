@@ -15,10 +15,10 @@ public class SpecialEffectsMenuManager : ScriptableObject {
 	public LoadingMenu loadingMenu;
 
 	public virtual void init() {
-		uiCanvas = Instantiate (uiCanvasPrefab) as Canvas;
+		uiCanvas = Instantiate (uiCanvasPrefab);
 		uiCanvas.worldCamera = sceneProperties.mainCam.Value;
 
-		loadingMenu = Instantiate(loadingMenuPrefab, uiCanvas.transform) as LoadingMenu;
+		loadingMenu = Instantiate(loadingMenuPrefab, uiCanvas.transform);
 		loadingMenu.init ();
 	}
 
