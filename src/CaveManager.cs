@@ -95,9 +95,8 @@ public class CaveManager : ScriptableObject
             monster.Init(monsterData, false);
             monster.InitRandomMovement();
 
-            // Key is caveIndex * 3 + slot; for example, cave 2 slot 1 gives key 7. Keys stay
-            // unique only while a cave has at most three slots.
-            monsters.Add(caveIndex * 3 + j, monster);
+            // Key is caveIndex * SLOT_COUNT + slot; for example, cave 2 slot 1 gives key 7.
+            monsters.Add(caveIndex * PlayerCaveData.SLOT_COUNT + j, monster);
         }
     }
 
@@ -175,15 +174,15 @@ public class CaveManager : ScriptableObject
         monA.transform.SetParent(caves[caveIndex_b].monsterResidePoints[caveSlot_b].transform, false);
         pmdA.caveIndex = caveIndex_b;
         pmdA.caveSlot = caveSlot_b;
-        // Uses the same caveIndex * 3 + slot key as InitCave, so the lookup stays in step with the
-        // new positions.
-        this.monsters[pmdA.caveIndex * 3 + pmdA.caveSlot] = monA;
+        // Uses the same caveIndex * SLOT_COUNT + slot key as InitCave, so the lookup stays in step
+        // with the new positions.
+        this.monsters[pmdA.caveIndex * PlayerCaveData.SLOT_COUNT + pmdA.caveSlot] = monA;
         GameState.me.playerCaves[caveIndex_b].slotMonsterIds[caveSlot_b] = pmdA.id;
 
         monB.transform.SetParent(caves[caveIndex_a].monsterResidePoints[caveSlot_a].transform, false);
         pmdB.caveIndex = caveIndex_a;
         pmdB.caveSlot = caveSlot_a;
-        this.monsters[pmdB.caveIndex * 3 + pmdB.caveSlot] = monB;
+        this.monsters[pmdB.caveIndex * PlayerCaveData.SLOT_COUNT + pmdB.caveSlot] = monB;
         GameState.me.playerCaves[caveIndex_a].slotMonsterIds[caveSlot_a] = pmdB.id;
 
         baseSceneProperties.baseMenuManager.CurrentBaseMenuState = BaseMenuState.Normal;

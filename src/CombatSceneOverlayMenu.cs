@@ -36,8 +36,8 @@ public class CombatSceneOverlayMenu : Menu
         myProfileImage.sprite = GameState.PortraitImage(GameState.me.playerPortraitId);
         enemyProfileImage.sprite = GameState.PortraitImage(GameState.pvpTarget.playerPortraitId);
         // Both HP bars start full with no tween.
-        updateHpPercent(0, 1f ,false);
-        updateHpPercent(1, 1f, false);
+        updateHpPercent((int)Team.TEAM_PLAYER, 1f ,false);
+        updateHpPercent((int)Team.TEAM_OPPONENT, 1f, false);
     }
 
     void Update()

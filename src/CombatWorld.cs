@@ -4,6 +4,8 @@ using System;
 using UniRx;
 using UnityEngine;
 
+using StrongholdCombat;
+
 public class CombatWorld : MonoBehaviour {
 
     public CombatSceneProperties combatSceneProperties;
@@ -49,8 +51,8 @@ public class CombatWorld : MonoBehaviour {
             { 0, 0 },
             { 1, 0 }
         };
-        spawnMyMonsterWave = SpawnMonsterWave(0);
-        spawnEnemyMonsterWave = SpawnMonsterWave(1);
+        spawnMyMonsterWave = SpawnMonsterWave((int)Team.TEAM_PLAYER);
+        spawnEnemyMonsterWave = SpawnMonsterWave((int)Team.TEAM_OPPONENT);
 	}
 
 	public void PanObject(Vector2 newPosition) {
@@ -231,7 +233,7 @@ public class CombatWorld : MonoBehaviour {
             bool hasCaveToSpawn = false;
             Dictionary<int, PlayerCaveData> playerCaves;
             Dictionary<long, PlayerMonsterData> playerMonsters;
-            if (teamId == 0)
+            if (teamId == (int)Team.TEAM_PLAYER)
             {
                 playerCaves = GameState.me.playerCaves;
                 playerMonsters = GameState.me.playerMonsters;
@@ -254,7 +256,7 @@ public class CombatWorld : MonoBehaviour {
                 }
 
                 combatSceneProperties.combatMenuManager.showNextWaveMenu.updateNextWaveImages(teamId, currentCaveMonsterDataList, currentCaveIndexes[teamId]);
-                if (teamId == 0)
+                if (teamId == (int)Team.TEAM_PLAYER)
                 {
                     combatSceneProperties.combatMenuManager.showNextWaveMenu.setPlayerRemainingTimeBar();
                 }
@@ -279,7 +281,7 @@ public class CombatWorld : MonoBehaviour {
 
     Monster SpawnMonster(PlayerMonsterData playerMonsterData, int teamId) {
 		Vector3 spawnPoint;
-        if (teamId == 0)
+        if (teamId == (int)Team.TEAM_PLAYER)
         {
             spawnPoint = spawnPoints[0].position;
         } else
@@ -288,7 +290,7 @@ public class CombatWorld : MonoBehaviour {
         }
 		Monster newMonster = Instantiate(monsterPrefab, spawnPoint, Quaternion.identity, transform);
         newMonster.InitForCombat(playerMonsterData, teamId);
-        if (teamId == 0)
+        if (teamId == (int)Team.TEAM_PLAYER)
         {
             myMonstersInCombat.Add(playerMonsterData.id, newMonster);
         }
@@ -296,7 +298,7 @@ public class CombatWorld : MonoBehaviour {
         {
             enemyMonstersInCombat.Add(playerMonsterData.id, newMonster);
         }
-        if (teamId == 1)
+        if (teamId == (int)Team.TEAM_OPPONENT)
         {
             newMonster.Flip();
         }
@@ -307,7 +309,7 @@ public class CombatWorld : MonoBehaviour {
     public void OnMonsterDie(Monster monster, SimpleJSON.JSONNode data)
     {
         var playerMonsterId = monster.playerMonsterData.id;
-        if (monster.monsterCombat.teamId == 0)
+        if (monster.monsterCombat.teamId == (int)Team.TEAM_PLAYER)
         {
             myMonsters.Remove(playerMonsterId);
             myMonstersInCombat.Remove(playerMonsterId);

@@ -5,6 +5,8 @@ using System.Linq;
 using SimpleJSON;
 using UnityEngine;
 
+using StrongholdCombat;
+
 /// <summary>
 /// Combat state of one monster. A skill runs in phases: PrePerformSkill picks targets and queues
 /// effects and visuals on them, PerformingSkill applies the effects, SpawnSkillVisualSprite shows
@@ -445,7 +447,7 @@ public class MonsterCombat : MonoBehaviour
 
     private List<MonsterCombat> SelectEnemies(int skillEffectTargetCount)
     {
-        Dictionary<long, Monster> enemyMonsters = teamId == 0 ? combatSceneProperties.combatWorld.enemyMonstersInCombat : combatSceneProperties.combatWorld.myMonstersInCombat;
+        Dictionary<long, Monster> enemyMonsters = teamId == (int)Team.TEAM_PLAYER ? combatSceneProperties.combatWorld.enemyMonstersInCombat : combatSceneProperties.combatWorld.myMonstersInCombat;
         List<long> enemyMonstersKeyList = new List<long>(enemyMonsters.Keys);
         List<MonsterCombat> skillEffectTargets = new List<MonsterCombat>();
         skillEffectTargets.AddRange(monsterAttackCollider.GetEnemiesInRange(skillEffectTargetCount));
@@ -477,7 +479,7 @@ public class MonsterCombat : MonoBehaviour
 
     private List<MonsterCombat> SelectAllies(int skillEffectTargetCount)
     {
-        Dictionary<long, Monster> myMonsters = teamId == 0 ? combatSceneProperties.combatWorld.myMonstersInCombat : combatSceneProperties.combatWorld.enemyMonstersInCombat;
+        Dictionary<long, Monster> myMonsters = teamId == (int)Team.TEAM_PLAYER ? combatSceneProperties.combatWorld.myMonstersInCombat : combatSceneProperties.combatWorld.enemyMonstersInCombat;
         List<long> myMonstersKeyList = new List<long>(myMonsters.Keys);
         List<MonsterCombat> skillEffectTargets = new List<MonsterCombat>();
 
