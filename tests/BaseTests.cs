@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The Base jobs: the base itself, resources, generators, caves, the tutorial, the camera, messages, idle and back.</summary>
+/// <summary>The Base scene: the base itself, resources, generators, caves, the tutorial, the camera, messages, idle and back.</summary>
 public class BaseTests
 {
     public BaseTests() { TestHost.Fresh(); }

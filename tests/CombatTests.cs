@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The PvP and combat jobs: finding a match, starting, fighting, ending, panning and zooming; and the skill effects' rules.</summary>
+/// <summary>PvP and combat: finding a match, starting, fighting, ending, panning and zooming; and the skill effects' rules.</summary>
 public class CombatTests
 {
     public CombatTests() { TestHost.Fresh(); }

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-/// <summary>The monster jobs: the stats menu, swapping places, level up, grade up and mutation.</summary>
+/// <summary>The monster screens: the stats menu, swapping places, level up, grade up and mutation.</summary>
 public class MonsterTests
 {
     public MonsterTests() { TestHost.Fresh(); }

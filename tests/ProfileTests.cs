@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The profile, settings and shop jobs.</summary>
+/// <summary>The profile, settings and shop screens.</summary>
 public class ProfileTests
 {
     public ProfileTests() { TestHost.Fresh(); }

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The rules the jobs rest on, through the game's own classes.</summary>
+/// <summary>The game's rules, through its own classes.</summary>
 public class RulesTests
 {
     public RulesTests() { TestHost.Fresh(); }

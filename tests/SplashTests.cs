@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The Splash jobs: preloading, the account, the server's answers, debug mode and the back button.</summary>
+/// <summary>The Splash scene: preloading, the account, the server's answers, debug mode and the back button.</summary>
 public class SplashTests
 {
     public SplashTests() { TestHost.Fresh(); }
