@@ -242,7 +242,7 @@ public class Monster : MonoBehaviour
         }
     }
 
-    public void VisualChargekill()
+    public void VisualChargeSkill()
     {
         SetMovement(false);
         monsterAnimController.AnimateChargeSkill();
